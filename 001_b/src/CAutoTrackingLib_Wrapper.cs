@@ -125,6 +125,16 @@ public class CAutoTrackingLib_Wrapper : IDisposable
         return ptr != null ? Module1.fm(ptr, TargetAngle) : -8;
     }
 
+    /// <summary>
+    /// On entry *pLength is the capacity of pData; on return it holds the JPEG length. The four
+    /// rectangles are pattern, tracking, face and upper body, in that order.
+    /// </summary>
+    public unsafe int GetJpegImageData(sbyte* pData, uint* pLength, ushort* pWidth, ushort* pHeight, int* Area1_X, int* Area1_Y, int* Area1_Width, int* Area1_Height, int* Area2_X, int* Area2_Y, int* Area2_Width, int* Area2_Height, int* Area3_X, int* Area3_Y, int* Area3_Width, int* Area3_Height, int* Area4_X, int* Area4_Y, int* Area4_Width, int* Area4_Height)
+    {
+        CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
+        return ptr != null ? Module1.fl(ptr, pData, pLength, pWidth, pHeight, Area1_X, Area1_Y, Area1_Width, Area1_Height, Area2_X, Area2_Y, Area2_Width, Area2_Height, Area3_X, Area3_Y, Area3_Width, Area3_Height, Area4_X, Area4_Y, Area4_Width, Area4_Height) : -8;
+    }
+
     public unsafe int CamCmdLoadPreset(sbyte PresetNumber)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;

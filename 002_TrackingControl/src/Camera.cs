@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Management;
 using System.Text;
 using System.Linq;
-using CAutoTrackingLib;
 
 namespace TrackingControl
 {

@@ -19,7 +19,7 @@ namespace TrackingControl
     public bool[] Preset;
     public ushort AngleType;
     public ushort[] TargetPosition;
-    public CAutoTrackingLib.SQUAREDATA TargetPositionSetArea;
+    public SQUAREDATA TargetPositionSetArea;
 
     public CameraStatus()
     {

@@ -4,7 +4,6 @@ using System.Threading;
 using System.IO;
 using System.Diagnostics;
 using log4net;
-using CAutoTrackingLib;
 
 namespace TrackingControl
 {

@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Web.Script.Serialization;
+using Fleck;
+using log4net;
+using Xunit;
+
+// The service keeps its state in static fields, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TrackingControl.Tests
+{
+    /// <summary>A client connection that keeps what the service sends to it.</summary>
+    public class FakeSocket : IWebSocketConnection, IWebSocketConnectionInfo
+    {
+        private readonly List<string> texts = new List<string>();
+        private readonly List<byte[]> frames = new List<byte[]>();
+
+        public Action OnOpen { get; set; }
+        public Action OnClose { get; set; }
+        public Action<string> OnMessage { get; set; }
+        public bool IsAvailable { get { return true; } }
+        public IWebSocketConnectionInfo ConnectionInfo { get { return this; } }
+        public Guid Id { get; } = Guid.NewGuid();
+        public string ClientIpAddress { get { return "127.0.0.1"; } }
+        public int ClientPort { get { return 50000; } }
+
+        public void Send(string message) { lock (texts) texts.Add(message); }
+
+        public void Send(byte[] message) { lock (frames) frames.Add(message); }
+
+        public List<Dictionary<string, object>> Texts
+        {
+            get { lock (texts) return texts.Select(TestService.Parse).ToList(); }
+        }
+
+        public List<byte[]> Frames
+        {
+            get { lock (frames) return frames.ToList(); }
+        }
+    }
+
+    /// <summary>
+    /// The service's shared state as Program.Main and ComWebApp lay it out, on a config folder of
+    /// the test's own, with one client connected through WebSocketProcess.
+    /// </summary>
+    public class TestService : IDisposable
+    {
+        public static readonly string ConfigHome = Path.Combine(Path.GetTempPath(), "tc-tests-" + Guid.NewGuid().ToString("N"));
+        public static readonly string Folder = Path.Combine(ConfigHome, "Lorvolin", "TrackingControl");
+        public readonly FakeSocket Client = new FakeSocket();
+        public readonly WebSocketProcess Process;
+
+        static TestService()
+        {
+            // Environment.SpecialFolder.ApplicationData follows XDG_CONFIG_HOME under Mono.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
+        }
+
+        /// <param name="activated">false: the licence as the library stand-in reports it; true: as an activated library would.</param>
+        public TestService(bool activated = true, string cameraJson = null)
+        {
+            if (Directory.Exists(Folder))
+                Directory.Delete(Folder, true);
+            Directory.CreateDirectory(Folder);
+            CommonValue.CameraJsonFilePath = Path.Combine(Folder, "camera.json");
+            File.WriteAllText(CommonValue.CameraJsonFilePath, cameraJson ?? File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "camera.json")));
+            CommonValue.Logger = LogManager.GetLogger(typeof(TestService));
+            CommonValue.ActivateCheckLib = new CAutoTrackingLib_Wrapper();
+            typeof(Program).GetMethod("getAppStatus", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            if (activated)
+            {
+                CommonValue.AppActivate = 1;
+                CommonValue.LicenseCountAvailable = 10;
+            }
+            CommonValue.SocketList = new List<IWebSocketConnection>();
+            CommonValue.CameraArray = new Camera[10];
+            for (int i = 0; i < 10; i++)
+                CommonValue.CameraArray[i] = new Camera((ushort)(i + 1));
+            CommonValue.SocketList.Add(Client);
+            Process = new WebSocketProcess(Client);
+            Process.Initialize();
+        }
+
+        public static Dictionary<string, object> Parse(string json)
+        {
+            return new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(json);
+        }
+
+        /// <summary>Sends a request and returns the response to it, or null when none came.</summary>
+        public Dictionary<string, object> Ask(string request)
+        {
+            int before = Client.Texts.Count;
+            Process.DoProcess(request);
+            return Client.Texts.Skip(before).LastOrDefault(m => (string)m["type"] == "response");
+        }
+
+        public static string Value(Dictionary<string, object> response)
+        {
+            return (string)response["value"];
+        }
+
+        /// <summary>Connects camera id to 127.0.0.1 as CameraControl start does once the licence lets it.</summary>
+        public Camera Connect(ushort id)
+        {
+            Camera camera = CommonValue.CameraArray[id - 1];
+            camera.Setting.IpAddress = "127.0.0.1";
+            camera.InitCamera();
+            Assert.Equal(1, camera.IsInitialized);
+            return camera;
+        }
+
+        /// <summary>The latest notification of a command for camera id, waiting for it up to a few seconds.</summary>
+        public Dictionary<string, object> WaitNotify(string command, int id, Func<Dictionary<string, object>, bool> match)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                var found = Client.Texts.LastOrDefault(m => (string)m["command"] == command && (int)m["id"] == id);
+                if (found != null && match(found))
+                    return found;
+                Thread.Sleep(50);
+            }
+            return null;
+        }
+
+        public void Dispose()
+        {
+            Process.StopTimer();
+            foreach (Camera camera in CommonValue.CameraArray)
+                camera.DeleteCamera();
+        }
+    }
+}

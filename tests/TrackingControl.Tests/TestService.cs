@@ -62,13 +62,17 @@ namespace TrackingControl.Tests
         }
 
         /// <param name="activated">false: the licence as the library stand-in reports it; true: as an activated library would.</param>
-        public TestService(bool activated = true, string cameraJson = null)
+        /// <param name="loopback">cameras whose ip_addr in camera.json is 127.0.0.1</param>
+        public TestService(bool activated = true, params int[] loopback)
         {
             if (Directory.Exists(Folder))
                 Directory.Delete(Folder, true);
             Directory.CreateDirectory(Folder);
             CommonValue.CameraJsonFilePath = Path.Combine(Folder, "camera.json");
-            File.WriteAllText(CommonValue.CameraJsonFilePath, cameraJson ?? File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "camera.json")));
+            string cameraJson = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "camera.json"));
+            foreach (int id in loopback)
+                cameraJson = cameraJson.Replace("\"name\":\"Camera" + id.ToString("00") + "\",\"ip_addr\":\"\"", "\"name\":\"Camera" + id.ToString("00") + "\",\"ip_addr\":\"127.0.0.1\"");
+            File.WriteAllText(CommonValue.CameraJsonFilePath, cameraJson);
             CommonValue.Logger = LogManager.GetLogger(typeof(TestService));
             CommonValue.ActivateCheckLib = new CAutoTrackingLib_Wrapper();
             typeof(Program).GetMethod("getAppStatus", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
@@ -104,11 +108,10 @@ namespace TrackingControl.Tests
             return (string)response["value"];
         }
 
-        /// <summary>Connects camera id to 127.0.0.1 as CameraControl start does once the licence lets it.</summary>
-        public Camera Connect(ushort id)
+        /// <summary>Connects a loopback camera as CameraControl start does once the licence lets it.</summary>
+        public Camera Connect(int id)
         {
             Camera camera = CommonValue.CameraArray[id - 1];
-            camera.Setting.IpAddress = "127.0.0.1";
             camera.InitCamera();
             Assert.Equal(1, camera.IsInitialized);
             return camera;

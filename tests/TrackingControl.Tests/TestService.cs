@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Threading;
 using System.Web.Script.Serialization;
 using Fleck;
@@ -115,6 +116,24 @@ namespace TrackingControl.Tests
             camera.InitCamera();
             Assert.Equal(1, camera.IsInitialized);
             return camera;
+        }
+
+        /// <summary>What the native-library stand-in holds for a camera.</summary>
+        internal static unsafe TrackingDevice Device(Camera camera)
+        {
+            // FieldInfo.GetValue crashes Mono on a pointer field, so the field is read by IL.
+            var read = new DynamicMethod("pointer", typeof(IntPtr), new[] { typeof(CAutoTrackingLib_Wrapper) }, typeof(TestService), true);
+            ILGenerator il = read.GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Ldfld, typeof(CAutoTrackingLib_Wrapper).GetField("m_pCAutoTrackingLib", BindingFlags.NonPublic | BindingFlags.Instance));
+            il.Emit(OpCodes.Ret);
+            return Module1.Device((CAutoTrackingLib*)(IntPtr)read.Invoke(null, new object[] { camera.TrackingLib }));
+        }
+
+        /// <summary>A request for camera 1 with the given fields.</summary>
+        public static string Request(string command, string fields = "")
+        {
+            return "{\"type\":\"request\",\"command\":\"" + command + "\",\"id\":1" + fields + "}";
         }
 
         /// <summary>The latest notification of a command for camera id, waiting for it up to a few seconds.</summary>

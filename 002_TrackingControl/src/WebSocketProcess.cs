@@ -983,7 +983,7 @@ namespace TrackingControl
 
         private byte[] doGetThumbnail(RequestGetThumbnail cmd)
         {
-            return null;
+            return createImageCommandData(cmd.command, cmd.id, checkRequest(cmd));
         }
 
 
@@ -1063,6 +1063,10 @@ namespace TrackingControl
             else if (cmdName == "GetImage")
             {
                 key = "response,GetImage";
+            }
+            else if (cmdName == "GetThumbnail")
+            {
+                key = "response,GetThumbnail";
             }
             else
             {

@@ -1023,14 +1023,14 @@ namespace TrackingControl
             try
             {
                 var dir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
-                    @"\Panasonic\TrackingControl\sceneFiles\";
+                    CommonValue.SCENE_FILE_FOLDER_PATH;
                 if (!(Directory.Exists(dir)))
                 {
                     Directory.CreateDirectory(dir);
                 }
                 // File exist -> over write
                 var sw = new StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
-                    @"\Panasonic\TrackingControl\sceneFiles\" + Path.GetFileName(cmd.name), false, Encoding.UTF8);
+                    CommonValue.SCENE_FILE_FOLDER_PATH + Path.GetFileName(cmd.name), false, Encoding.UTF8);
                 sw.Write(cmd.content);
                 sw.Close();
                 return new ResponseCommand(cmd.command, true);

@@ -311,15 +311,7 @@ internal static unsafe class Module1
 
     internal static int ee(CAutoTrackingLib* p, sbyte* path) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.SceneFile = Text(path); return E_NOERROR; }
 
-    internal static int ed(CAutoTrackingLib* p, ushort x, ushort y)
-    {
-        TrackingDevice d;
-        if (Off(p, out d)) return E_NO_CAMERA_CONNECTION;
-        if (!InFrame(x, y)) return E_INVALID_ARG;
-        d.CenterX = x;
-        d.CenterY = y;
-        return E_NOERROR;
-    }
+    internal static int ed(CAutoTrackingLib* p, ushort x, ushort y) { return es(p, x, y); }
 
     /// <summary>GetActivationStatus: the licence. This stand-in always refuses.</summary>
     internal static int ec(CAutoTrackingLib* p, byte* status, byte* licenseCount)

@@ -32,7 +32,7 @@ internal class TrackingDevice
     public double[] Presets = new double[3];
     public sbyte AngleType;
     public double UpperBodyZoomPos, FullBodyZoomPos, FullZoomPos;
-    public int TargetX = -1, TargetY = -1;
+    public int TargetX, TargetY;
     public ushort CenterX = FrameWidth / 2, CenterY = FrameHeight / 2;
     public bool TrackingAction, DetectAuto, AutoStart, FaceDetection, UpperBodyDetection;
     public sbyte LostAction, Sensitivity;
@@ -145,9 +145,8 @@ internal static unsafe class Module1
         *width = TrackingDevice.FrameWidth;
         *height = TrackingDevice.FrameHeight;
         *x1 = *y1 = *w1 = *h1 = 0;
-        bool target = d.TargetX >= 0;
-        *x2 = target ? d.TargetX : 0;
-        *y2 = target ? d.TargetY : 0;
+        *x2 = d.TargetX;
+        *y2 = d.TargetY;
         *w2 = *h2 = 0;
         *x3 = *y3 = *w3 = *h3 = 0;
         *x4 = *y4 = *w4 = *h4 = 0;
@@ -172,9 +171,9 @@ internal static unsafe class Module1
         return E_NOERROR;
     }
 
-    internal static int fh(CAutoTrackingLib* p) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.ZoomPos = d.Presets[0]; return E_NOERROR; }
+    internal static int fh(CAutoTrackingLib* p) { TrackingDevice d; return Off(p, out d) ? E_NO_CAMERA_CONNECTION : E_NOERROR; }
 
-    internal static int fg(CAutoTrackingLib* p) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.PanSpeed = d.TiltSpeed = d.ZoomSpeed = 0.5; return E_NOERROR; }
+    internal static int fg(CAutoTrackingLib* p) { TrackingDevice d; return Off(p, out d) ? E_NO_CAMERA_CONNECTION : E_NOERROR; }
 
     internal static int ff(CAutoTrackingLib* p, double pan, double tilt)
     {

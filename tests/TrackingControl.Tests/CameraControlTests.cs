@@ -6,12 +6,11 @@ namespace TrackingControl.Tests
     /// <summary>J3 CameraControl start / stop, J19 a camera that loses its connection.</summary>
     public class CameraControlTests
     {
-        private const string Start = "{\"type\":\"request\",\"command\":\"CameraControl\",\"id\":{0},\"control\":\"start\"}";
         private const string Stop = "{\"type\":\"request\",\"command\":\"CameraControl\",\"id\":1,\"control\":\"stop\"}";
 
         private static string start(int id)
         {
-            return Start.Replace("{0}", id.ToString());
+            return "{\"type\":\"request\",\"command\":\"CameraControl\",\"id\":" + id + ",\"control\":\"start\"}";
         }
 
         [Fact]

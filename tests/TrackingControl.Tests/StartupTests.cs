@@ -51,13 +51,23 @@ namespace TrackingControl.Tests
         private List<string> receive(int count)
         {
             var messages = new List<string>();
-            using (var client = new WebSocket("ws://127.0.0.1:8181/"))
+            // "camera.json is OK" is logged just before the server starts listening, so a first try may be refused.
+            for (int tries = 0; tries < 20; tries++)
             {
-                client.OnMessage += (s, e) => { lock (messages) messages.Add(e.Data); };
-                client.Connect();
-                for (int i = 0; i < 100 && messages.Count < count; i++)
-                    Thread.Sleep(50);
-                client.Close();
+                using (var client = new WebSocket("ws://127.0.0.1:8181/"))
+                {
+                    client.OnMessage += (s, e) => { lock (messages) messages.Add(e.Data); };
+                    client.Connect();
+                    if (client.ReadyState != WebSocketState.Open)
+                    {
+                        Thread.Sleep(100);
+                        continue;
+                    }
+                    for (int i = 0; i < 100 && messages.Count < count; i++)
+                        Thread.Sleep(50);
+                    client.Close();
+                    return messages;
+                }
             }
             return messages;
         }

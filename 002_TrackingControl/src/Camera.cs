@@ -105,7 +105,7 @@ namespace TrackingControl
         try
         {
           byte[] bytes = Encoding.Unicode.GetBytes(this.Setting.IpAddress);
-          sbyte* ipaddress = stackalloc sbyte[this.Setting.IpAddress.Length + 1];
+          sbyte* ipaddress = stackalloc sbyte[bytes.Length + 1];
           int index = 0;
           for (int index1 = 0; index1 < bytes.Length; ++index1)
           {
@@ -601,7 +601,7 @@ namespace TrackingControl
         // Converts the path the same way as the IP address, dropping UTF-16 zero bytes; only ASCII
         // paths come through intact.
         byte[] bytes = Encoding.Unicode.GetBytes(str + this.Setting.SceneFileName);
-        sbyte* fp= stackalloc sbyte[(str + this.Setting.SceneFileName).Length + 1];
+        sbyte* fp= stackalloc sbyte[bytes.Length + 1];
         int index = 0;
         for (int index1 = 0; index1 < bytes.Length; ++index1)
         {

@@ -89,6 +89,11 @@ namespace TrackingControl.Tests
                 string path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + CommonValue.SCENE_FILE_FOLDER_PATH + "hall.scn";
                 Assert.Equal(path, Device(camera).SceneFile);
                 Assert.Equal("nack", Value(service.Ask("{\"type\":\"request\",\"command\":\"RegisterSceneFile\",\"name\":\"hall.scn\"}")));
+                // each of these characters is two non-zero bytes in UTF-16, both handed on
+                string wide = new string('\u4142', 80) + ".scn";
+                Assert.Equal("ack", Value(service.Ask("{\"type\":\"request\",\"command\":\"RegisterSceneFile\",\"name\":\"" + wide + "\",\"content\":\"scene\"}")));
+                Assert.Equal("ack", Value(service.Ask(Request("CameraSetting", ",\"scene_file_name\":\"" + wide + "\""))));
+                Assert.Equal(path.Replace("hall.scn", wide.Replace("\u4142", "BA")), Device(camera).SceneFile);
             }
         }
 

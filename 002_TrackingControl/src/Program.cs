@@ -149,9 +149,17 @@ namespace TrackingControl
       CommonValue.CameraJsonFilePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Lorvolin\\TrackingControl\\camera.json";
       if (File.Exists(CommonValue.CameraJsonFilePath))
         return;
-      // Seeds the per-user configuration from the copy in the working directory on first run; an
-      // existing file is never overwritten.
-      File.Copy("camera.json", CommonValue.CameraJsonFilePath, true);
+      // Seeds the per-user configuration from the copy beside the exe on first run; an existing
+      // file is never overwritten. A failed copy is logged, and the camera check then fails.
+      try
+      {
+        Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Lorvolin\\TrackingControl");
+        File.Copy(AppDomain.CurrentDomain.BaseDirectory + "camera.json", CommonValue.CameraJsonFilePath, true);
+      }
+      catch (Exception ex)
+      {
+        CommonValue.Logger.Error((object)ex.Message);
+      }
     }
 
     /// <summary>

@@ -14,17 +14,20 @@ namespace TrackingControl.Tests
     public class StartupTests
     {
         private readonly StringBuilder output = new StringBuilder();
+        private readonly string home = Path.Combine(Path.GetTempPath(), "tc-start-" + Guid.NewGuid().ToString("N"));
+        private string folder => Path.Combine(home, "Lorvolin", "TrackingControl");
 
+        /// <summary>Without cameraJson, a first run: no config folder yet, started from another folder than the exe's.</summary>
         private Process start(string cameraJson = null)
         {
-            string home = Path.Combine(Path.GetTempPath(), "tc-start-" + Guid.NewGuid().ToString("N"));
-            string folder = Path.Combine(home, "Lorvolin", "TrackingControl");
-            Directory.CreateDirectory(folder);
             if (cameraJson != null)
-                File.WriteAllText(Path.Combine(folder, "camera.json"), cameraJson);
-            var info = new ProcessStartInfo("mono", "TrackingControl.exe")
             {
-                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                Directory.CreateDirectory(folder);
+                File.WriteAllText(Path.Combine(folder, "camera.json"), cameraJson);
+            }
+            var info = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TrackingControl.exe"))
+            {
+                WorkingDirectory = Path.GetTempPath(),
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             };
@@ -79,6 +82,7 @@ namespace TrackingControl.Tests
             try
             {
                 Assert.True(waitOutput("camera.json is OK"), output.ToString());
+                Assert.Contains("\"Camera10\"", File.ReadAllText(Path.Combine(folder, "camera.json")));
                 Assert.Contains("\"ApplicationState\"", receive(1).First());
                 // Under Mono the exit waits for the 10 s licence poll of Program.updateAppStatus to wake.
                 Assert.True(process.WaitForExit(15000), output.ToString());

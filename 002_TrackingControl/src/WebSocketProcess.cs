@@ -371,8 +371,11 @@ namespace TrackingControl
                     var cCheck = CommonValue.CameraArray[this.settingChangedCameraID - 1].GetConnected();
 
                     //camera state notify (before)
-                    CommonValue.CameraArray[this.settingChangedCameraID - 1].DeleteCamera();
-                    CommonValue.CameraArray[this.settingChangedCameraID - 1] = new Camera(this.settingChangedCameraID);
+                    lock (CommonValue.CameraArray)
+                    {
+                        CommonValue.CameraArray[this.settingChangedCameraID - 1].DeleteCamera();
+                        CommonValue.CameraArray[this.settingChangedCameraID - 1] = new Camera(this.settingChangedCameraID);
+                    }
 
                     foreach (var sockets in CommonValue.SocketList.ToList())
                     {
@@ -478,8 +481,11 @@ namespace TrackingControl
                 if (CommonValue.CameraArray[iCtrl].IsInitialized == 1)
                 {
                     //camera stop
-                    CommonValue.CameraArray[iCtrl].DeleteCamera();
-                    CommonValue.CameraArray[iCtrl] = new Camera(cmd.id);
+                    lock (CommonValue.CameraArray)
+                    {
+                        CommonValue.CameraArray[iCtrl].DeleteCamera();
+                        CommonValue.CameraArray[iCtrl] = new Camera(cmd.id);
+                    }
                     foreach (var socket in CommonValue.SocketList.ToList())
                     {
                         string json = CommandControl.NotifyCameraState(cmd.id, CommonValue.CameraArray[iCtrl].Status);
@@ -1203,16 +1209,20 @@ namespace TrackingControl
                 // application state notify
                 sendNotifyApplicationState(socket, false);
 
-                for (var i = 0; i < CommonValue.CameraArray.Count(); i++)
+                // every client's timer runs this check, so one at a time finalizes and replaces a camera
+                lock (CommonValue.CameraArray)
                 {
-                    if (CommonValue.CameraArray[i].IsInitialized == 1)
+                    for (var i = 0; i < CommonValue.CameraArray.Count(); i++)
                     {
-                        // detect error
-                        if (!CommonValue.CameraArray[i].GetConnected())
+                        if (CommonValue.CameraArray[i].IsInitialized == 1)
                         {
-                            CommonValue.Logger.Warn("Detected Camera Communication Error : id = " + (i + 1).ToString());
-                            CommonValue.CameraArray[i].DeleteCamera();
-                            CommonValue.CameraArray[i] = new Camera((ushort)(i + 1));
+                            // detect error
+                            if (!CommonValue.CameraArray[i].GetConnected())
+                            {
+                                CommonValue.Logger.Warn("Detected Camera Communication Error : id = " + (i + 1).ToString());
+                                CommonValue.CameraArray[i].DeleteCamera();
+                                CommonValue.CameraArray[i] = new Camera((ushort)(i + 1));
+                            }
                         }
                     }
                 }

@@ -68,6 +68,8 @@ namespace TrackingControl
       {
         if (this.Setting.IpAddress == "")
           throw new NullReferenceException();
+        if (this.pingChecker != null)
+          this.pingChecker.Dispose();
         this.pingChecker = new ManagementObject(string.Format("Win32_PingStatus.address='{0}'", (object)this.Setting.IpAddress));
         // Reading the property runs the WMI ping; the unboxing cast expects StatusCode as a uint,
         // and a null value (for example, an unresolved host) throws and falls into the catch.

@@ -112,7 +112,10 @@ namespace TrackingControl
                                 return;
                             }
                         }
-                        catch { }
+                        catch (Exception e)
+                        {
+                            CommonValue.Logger.Error(e.Message);
+                        }
 
                     }
                     Exception ex = new Exception();
@@ -340,6 +343,11 @@ namespace TrackingControl
                 return false;
             }
             if (this.PositionAngle != input.PositionAngle)
+            {
+                return false;
+            }
+            if (this.AngleZoom.Length != input.AngleZoom.Length || this.AngleMode.Length != input.AngleMode.Length ||
+                this.DetectArea.Length != input.DetectArea.Length)
             {
                 return false;
             }

@@ -34,11 +34,17 @@ namespace TrackingControl
             string msg = "Open Connection : " + socket.ConnectionInfo.Id;
             CommonValue.Logger.Info(msg);
             FleckLog.Info(msg);
-            CommonValue.SocketList.Add(socket);
-            socketProcess.Add(new WebSocketProcess(socket));
+            // the server calls back on several threads, so the lists change one at a time
+            lock (socketProcess)
+            {
+                CommonValue.SocketList.Add(socket);
+                socketProcess.Add(new WebSocketProcess(socket));
+            }
 
             Guid sockId = socket.ConnectionInfo.Id;
-            WebSocketProcess proc = socketProcess.Find(p => p.socketID == sockId);
+            WebSocketProcess proc;
+            lock (socketProcess)
+                proc = socketProcess.Find(p => p.socketID == sockId);
             proc.Initialize();
             CommonValue.InitialConnectionFlag = true;
         }
@@ -48,12 +54,15 @@ namespace TrackingControl
             string msg = "Close Connection : " + socket.ConnectionInfo.Id;
             CommonValue.Logger.Info(msg);
             FleckLog.Info(msg);
-            CommonValue.SocketList.Remove(socket);
+            lock (socketProcess)
+            {
+                CommonValue.SocketList.Remove(socket);
 
-            Guid sockId = socket.ConnectionInfo.Id;
-            WebSocketProcess proc = socketProcess.Find(p => p.socketID == sockId);
-            proc.StopTimer();
-            socketProcess.RemoveAll(p => p.socketID == sockId);
+                Guid sockId = socket.ConnectionInfo.Id;
+                WebSocketProcess proc = socketProcess.Find(p => p.socketID == sockId);
+                proc.StopTimer();
+                socketProcess.RemoveAll(p => p.socketID == sockId);
+            }
         }
 
         private void onMessage(IWebSocketConnection socket, string message)
@@ -65,7 +74,9 @@ namespace TrackingControl
             {
                 /* 受信データ処理 */
                 Guid sockId = socket.ConnectionInfo.Id;
-                WebSocketProcess proc = socketProcess.Find(p => p.socketID == sockId);
+                WebSocketProcess proc;
+                lock (socketProcess)
+                    proc = socketProcess.Find(p => p.socketID == sockId);
                 proc.DoProcess(message);
             }
             catch (Exception ex)

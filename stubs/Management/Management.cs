@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         private readonly string path;
 
@@ -17,6 +17,11 @@ namespace System.Management
         public PropertyDataCollection Properties
         {
             get { return new PropertyDataCollection(path); }
+        }
+
+        /// <summary>Nothing to release: each ping is made and disposed within the property read.</summary>
+        public void Dispose()
+        {
         }
     }
 

@@ -5,7 +5,7 @@ using System.Runtime.ConstrainedExecution;
 using System.Security;
 using System.Threading;
 
-namespace b
+namespace CrtImplementationDetails
 {
 /// <summary>
 /// Holds cleanup handlers in a stack, so they run last-registered first when the domain unloads or

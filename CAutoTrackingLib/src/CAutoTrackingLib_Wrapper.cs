@@ -20,7 +20,7 @@ public class CAutoTrackingLib_Wrapper : IDisposable
         {
             // If the allocation returned null, the constructor is skipped. The field stays null
             // and every call returns -8.
-            ptr2 = ptr != null ? Module1.ft(ptr) : null;
+            ptr2 = ptr != null ? Module1.Construct(ptr) : null;
             flag = true;
         }
         finally
@@ -46,7 +46,7 @@ public class CAutoTrackingLib_Wrapper : IDisposable
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
         if (ptr != null)
         {
-            Module1.fs(ptr);
+            Module1.Destruct(ptr);
             Module1.delete(ptr);
         }
 
@@ -62,7 +62,7 @@ public class CAutoTrackingLib_Wrapper : IDisposable
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
         if (ptr != null)
         {
-            Module1.fs(ptr);
+            Module1.Destruct(ptr);
             Module1.delete(ptr);
         }
 
@@ -76,7 +76,7 @@ public class CAutoTrackingLib_Wrapper : IDisposable
     public unsafe int Init(sbyte* IpAddress)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.fr(ptr, IpAddress) : -8;
+        return ptr != null ? Module1.Init(ptr, IpAddress) : -8;
     }
 
     /// <summary>
@@ -86,7 +86,7 @@ public class CAutoTrackingLib_Wrapper : IDisposable
     public unsafe int Init(sbyte* IpAddress, short MaxZoomRatio, short CameraPosHeight, short TargetDistance, short TargetAngle)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.fr(ptr, IpAddress, MaxZoomRatio, CameraPosHeight, TargetDistance, TargetAngle) : -8;
+        return ptr != null ? Module1.Init(ptr, IpAddress, MaxZoomRatio, CameraPosHeight, TargetDistance, TargetAngle) : -8;
     }
 
     /// <summary>
@@ -97,32 +97,32 @@ public class CAutoTrackingLib_Wrapper : IDisposable
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
         if (ptr != null)
         {
-            Module1.fq(ptr);
+            Module1.Clear(ptr);
         }
     }
 
     public unsafe int SetCameraMaxZoomRatio(short MaxZoomRatio)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.fp(ptr, MaxZoomRatio) : -8;
+        return ptr != null ? Module1.SetCameraMaxZoomRatio(ptr, MaxZoomRatio) : -8;
     }
 
     public unsafe int SetCameraPosHeight(short CameraPosHeight)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.fo(ptr, CameraPosHeight) : -8;
+        return ptr != null ? Module1.SetCameraPosHeight(ptr, CameraPosHeight) : -8;
     }
 
     public unsafe int SetTargetDistance(short TargetDistance)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.fn(ptr, TargetDistance) : -8;
+        return ptr != null ? Module1.SetTargetDistance(ptr, TargetDistance) : -8;
     }
 
     public unsafe int SetTargetAngle(short TargetAngle)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.fm(ptr, TargetAngle) : -8;
+        return ptr != null ? Module1.SetTargetAngle(ptr, TargetAngle) : -8;
     }
 
     /// <summary>
@@ -132,61 +132,61 @@ public class CAutoTrackingLib_Wrapper : IDisposable
     public unsafe int GetJpegImageData(sbyte* pData, uint* pLength, ushort* pWidth, ushort* pHeight, int* Area1_X, int* Area1_Y, int* Area1_Width, int* Area1_Height, int* Area2_X, int* Area2_Y, int* Area2_Width, int* Area2_Height, int* Area3_X, int* Area3_Y, int* Area3_Width, int* Area3_Height, int* Area4_X, int* Area4_Y, int* Area4_Width, int* Area4_Height)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.fl(ptr, pData, pLength, pWidth, pHeight, Area1_X, Area1_Y, Area1_Width, Area1_Height, Area2_X, Area2_Y, Area2_Width, Area2_Height, Area3_X, Area3_Y, Area3_Width, Area3_Height, Area4_X, Area4_Y, Area4_Width, Area4_Height) : -8;
+        return ptr != null ? Module1.GetJpegImageData(ptr, pData, pLength, pWidth, pHeight, Area1_X, Area1_Y, Area1_Width, Area1_Height, Area2_X, Area2_Y, Area2_Width, Area2_Height, Area3_X, Area3_Y, Area3_Width, Area3_Height, Area4_X, Area4_Y, Area4_Width, Area4_Height) : -8;
     }
 
     public unsafe int CamCmdLoadPreset(sbyte PresetNumber)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.fj(ptr, PresetNumber) : -8;
+        return ptr != null ? Module1.CamCmdLoadPreset(ptr, PresetNumber) : -8;
     }
 
     public unsafe int CamCmdSavePreset(sbyte PresetNumber)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.fi(ptr, PresetNumber) : -8;
+        return ptr != null ? Module1.CamCmdSavePreset(ptr, PresetNumber) : -8;
     }
 
     public unsafe int CamCmdReset()
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.fh(ptr) : -8;
+        return ptr != null ? Module1.CamCmdReset(ptr) : -8;
     }
 
     public unsafe int CamCmdStop()
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.fg(ptr) : -8;
+        return ptr != null ? Module1.CamCmdStop(ptr) : -8;
     }
 
     public unsafe int CamCmdSetPanTiltSpeed(double PanSpeed, double TiltSpeed)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.ff(ptr, PanSpeed, TiltSpeed) : -8;
+        return ptr != null ? Module1.CamCmdSetPanTiltSpeed(ptr, PanSpeed, TiltSpeed) : -8;
     }
 
     public unsafe int CamCmdSetPanSpeed(double PanSpeed)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.fe(ptr, PanSpeed) : -8;
+        return ptr != null ? Module1.CamCmdSetPanSpeed(ptr, PanSpeed) : -8;
     }
 
     public unsafe int CamCmdSetTiltSpeed(double TiltSpeed)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.fd(ptr, TiltSpeed) : -8;
+        return ptr != null ? Module1.CamCmdSetTiltSpeed(ptr, TiltSpeed) : -8;
     }
 
     public unsafe int CamCmdSetZoomSpeed(double ZoomSpeed)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.fc(ptr, ZoomSpeed) : -8;
+        return ptr != null ? Module1.CamCmdSetZoomSpeed(ptr, ZoomSpeed) : -8;
     }
 
     public unsafe int CamCmdSetZoomPos(double ZoomPos)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.fb(ptr, ZoomPos) : -8;
+        return ptr != null ? Module1.CamCmdSetZoomPos(ptr, ZoomPos) : -8;
     }
 
     /// <summary>
@@ -196,73 +196,73 @@ public class CAutoTrackingLib_Wrapper : IDisposable
     public unsafe int CamCmdGetZoomPos(double* pZoomPos)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.fa(ptr, pZoomPos) : -8;
+        return ptr != null ? Module1.CamCmdGetZoomPos(ptr, pZoomPos) : -8;
     }
 
     public unsafe int SetAngleType(sbyte AngleType)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.ez(ptr, AngleType) : -8;
+        return ptr != null ? Module1.SetAngleType(ptr, AngleType) : -8;
     }
 
     public unsafe int GetAngleType(sbyte* pAngleType)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.ey(ptr, pAngleType) : -8;
+        return ptr != null ? Module1.GetAngleType(ptr, pAngleType) : -8;
     }
 
     public unsafe int SetAngleTypeZoomPos(double UpperBodyZoomPos, double FullBodyZoomPos, double FullZoomPos)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.ex(ptr, UpperBodyZoomPos, FullBodyZoomPos, FullZoomPos) : -8;
+        return ptr != null ? Module1.SetAngleTypeZoomPos(ptr, UpperBodyZoomPos, FullBodyZoomPos, FullZoomPos) : -8;
     }
 
     public unsafe int GetAngleTypeZoomPos(double* pUpperBodyZoomPos, double* pFullBodyZoomPos, double* pFullZoomPos)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.ew(ptr, pUpperBodyZoomPos, pFullBodyZoomPos, pFullZoomPos) : -8;
+        return ptr != null ? Module1.GetAngleTypeZoomPos(ptr, pUpperBodyZoomPos, pFullBodyZoomPos, pFullZoomPos) : -8;
     }
 
     public unsafe int SetTrackingTargetPos(ushort PosX, ushort PosY)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.ev(ptr, PosX, PosY) : -8;
+        return ptr != null ? Module1.SetTrackingTargetPos(ptr, PosX, PosY) : -8;
     }
 
     public unsafe int SetTrackingAction(sbyte Action)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.eu(ptr, Action) : -8;
+        return ptr != null ? Module1.SetTrackingAction(ptr, Action) : -8;
     }
 
     public unsafe int SetDetectMode(sbyte Mode)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.et(ptr, Mode) : -8;
+        return ptr != null ? Module1.SetDetectMode(ptr, Mode) : -8;
     }
 
     public unsafe int SetControlCenterPos(ushort PosX, ushort PosY)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.es(ptr, PosX, PosY) : -8;
+        return ptr != null ? Module1.SetControlCenterPos(ptr, PosX, PosY) : -8;
     }
 
     public unsafe int GetControlCenterPos(ushort* pPosX, ushort* pPosY)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.er(ptr, pPosX, pPosY) : -8;
+        return ptr != null ? Module1.GetControlCenterPos(ptr, pPosX, pPosY) : -8;
     }
 
     public unsafe int GetControlCenterPosArea(int* Area_X, int* Area_Y, int* Area_Width, int* Area_Height)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.eq(ptr, Area_X, Area_Y, Area_Width, Area_Height) : -8;
+        return ptr != null ? Module1.GetControlCenterPosArea(ptr, Area_X, Area_Y, Area_Width, Area_Height) : -8;
     }
 
     public unsafe int SetTargetLostAction(sbyte ActionMode, ushort WaitTime)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.ep(ptr, ActionMode, WaitTime) : -8;
+        return ptr != null ? Module1.SetTargetLostAction(ptr, ActionMode, WaitTime) : -8;
     }
 
     /// <summary>
@@ -272,67 +272,67 @@ public class CAutoTrackingLib_Wrapper : IDisposable
     public unsafe int SetTargetLostAction(sbyte ActionMode)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.ep(ptr, ActionMode) : -8;
+        return ptr != null ? Module1.SetTargetLostAction(ptr, ActionMode) : -8;
     }
 
     public unsafe int SetAutoTrackingStartMode(sbyte Mode)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.eo(ptr, Mode) : -8;
+        return ptr != null ? Module1.SetAutoTrackingStartMode(ptr, Mode) : -8;
     }
 
     public unsafe int SetObjectDetectionMode(sbyte FaceDetectionMode, sbyte UpperBodyDetectionMode)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.en(ptr, FaceDetectionMode, UpperBodyDetectionMode) : -8;
+        return ptr != null ? Module1.SetObjectDetectionMode(ptr, FaceDetectionMode, UpperBodyDetectionMode) : -8;
     }
 
     public unsafe int GetTrackingState(int* pState)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.em(ptr, pState) : -8;
+        return ptr != null ? Module1.GetTrackingState(ptr, pState) : -8;
     }
 
     public unsafe int SetSensitivity(sbyte Value)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.el(ptr, Value) : -8;
+        return ptr != null ? Module1.SetSensitivity(ptr, Value) : -8;
     }
 
     public unsafe int GetSensitivity(sbyte* pValue)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.ek(ptr, pValue) : -8;
+        return ptr != null ? Module1.GetSensitivity(ptr, pValue) : -8;
     }
 
     public unsafe int SetTrackingMaskArea(int Area_X, int Area_Y, int Area_Width, int Area_Height)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.ej(ptr, Area_X, Area_Y, Area_Width, Area_Height) : -8;
+        return ptr != null ? Module1.SetTrackingMaskArea(ptr, Area_X, Area_Y, Area_Width, Area_Height) : -8;
     }
 
     public unsafe int GetTrackingMaskArea(int* pArea_X, int* pArea_Y, int* pArea_Width, int* pArea_Height)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.ei(ptr, pArea_X, pArea_Y, pArea_Width, pArea_Height) : -8;
+        return ptr != null ? Module1.GetTrackingMaskArea(ptr, pArea_X, pArea_Y, pArea_Width, pArea_Height) : -8;
     }
 
     public unsafe int SetAutoDetectMaskArea(int Area1_X, int Area1_Y, int Area1_Width, int Area1_Height, int Area2_X, int Area2_Y, int Area2_Width, int Area2_Height)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.eh(ptr, Area1_X, Area1_Y, Area1_Width, Area1_Height, Area2_X, Area2_Y, Area2_Width, Area2_Height) : -8;
+        return ptr != null ? Module1.SetAutoDetectMaskArea(ptr, Area1_X, Area1_Y, Area1_Width, Area1_Height, Area2_X, Area2_Y, Area2_Width, Area2_Height) : -8;
     }
 
     public unsafe int SetTemplateMatchingPriority(int value)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.eg(ptr, value) : -8;
+        return ptr != null ? Module1.SetTemplateMatchingPriority(ptr, value) : -8;
     }
 
     public unsafe int GetTemplateMatchingPriority(int* pValue)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.ef(ptr, pValue) : -8;
+        return ptr != null ? Module1.GetTemplateMatchingPriority(ptr, pValue) : -8;
     }
 
     /// <summary>
@@ -341,13 +341,13 @@ public class CAutoTrackingLib_Wrapper : IDisposable
     public unsafe int SetSceneFile(sbyte* pFilePath)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.ee(ptr, pFilePath) : -8;
+        return ptr != null ? Module1.SetSceneFile(ptr, pFilePath) : -8;
     }
 
     public unsafe int SetTrackingCentering(ushort PosX, ushort PosY)
     {
         CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
-        return ptr != null ? Module1.ed(ptr, PosX, PosY) : -8;
+        return ptr != null ? Module1.SetTrackingCentering(ptr, PosX, PosY) : -8;
     }
 
     /// <summary>
@@ -368,7 +368,7 @@ public class CAutoTrackingLib_Wrapper : IDisposable
             CAutoTrackingLib* ptr2;
             try
             {
-                ptr2 = ptr != null ? Module1.ft(ptr) : null;
+                ptr2 = ptr != null ? Module1.Construct(ptr) : null;
                 flag = true;
             }
             finally
@@ -390,7 +390,7 @@ public class CAutoTrackingLib_Wrapper : IDisposable
             num = Module1.ec(ptr3, pStatus, pLicenseCount);
             // The temporary is destroyed right after the query, so nothing is left to leak. The
             // result is already saved in num.
-            Module1.fs(ptr3);
+            Module1.Destruct(ptr3);
             Module1.delete(ptr3);
         }
         else
@@ -419,7 +419,7 @@ public class CAutoTrackingLib_Wrapper : IDisposable
             CAutoTrackingLib* ptr2;
             try
             {
-                ptr2 = ptr != null ? Module1.ft(ptr) : null;
+                ptr2 = ptr != null ? Module1.Construct(ptr) : null;
                 flag = true;
             }
             finally
@@ -437,7 +437,7 @@ public class CAutoTrackingLib_Wrapper : IDisposable
             }
 
             num = Module1.ec(ptr3, pStatus);
-            Module1.fs(ptr3);
+            Module1.Destruct(ptr3);
             Module1.delete(ptr3);
         }
         else
@@ -465,7 +465,7 @@ public class CAutoTrackingLib_Wrapper : IDisposable
             CAutoTrackingLib* ptr2;
             try
             {
-                ptr2 = ptr != null ? Module1.ft(ptr) : null;
+                ptr2 = ptr != null ? Module1.Construct(ptr) : null;
                 flag = true;
             }
             finally
@@ -482,14 +482,14 @@ public class CAutoTrackingLib_Wrapper : IDisposable
                 return -8;
             }
 
-            num = Module1.eb(ptr3, pMajorVersion, pMinorVersion, pBuildNumber);
-            Module1.fs(ptr3);
+            num = Module1.GetLibraryVersion(ptr3, pMajorVersion, pMinorVersion, pBuildNumber);
+            Module1.Destruct(ptr3);
             Module1.delete(ptr3);
         }
         else
         {
             ptr3 = ptr;
-            num = Module1.eb(ptr3, pMajorVersion, pMinorVersion, pBuildNumber);
+            num = Module1.GetLibraryVersion(ptr3, pMajorVersion, pMinorVersion, pBuildNumber);
         }
 
         return num;
@@ -500,16 +500,16 @@ public class CAutoTrackingLib_Wrapper : IDisposable
     /// handlers and not skip them.
     /// </summary>
     [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-    protected virtual unsafe void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool t)
+    protected virtual unsafe void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
     {
         // Both branches release the native object the same way. The false branch calls
         // FinalizeNative so it touches no other managed objects.
-        if (t)
+        if (disposing)
         {
             CAutoTrackingLib* ptr = m_pCAutoTrackingLib;
             if (ptr != null)
             {
-                Module1.fs(ptr);
+                Module1.Destruct(ptr);
                 Module1.delete(ptr);
             }
 

@@ -84,20 +84,20 @@ internal static unsafe class Module1
 
     internal static void delete(void* p) { Marshal.FreeHGlobal((IntPtr)p); }
 
-    internal static CAutoTrackingLib* ft(CAutoTrackingLib* p)
+    internal static CAutoTrackingLib* Construct(CAutoTrackingLib* p)
     {
         p->Handle = Interlocked.Increment(ref lastHandle);
         devices[p->Handle] = new TrackingDevice();
         return p;
     }
 
-    internal static void fs(CAutoTrackingLib* p)
+    internal static void Destruct(CAutoTrackingLib* p)
     {
         TrackingDevice d;
         devices.TryRemove(p->Handle, out d);
     }
 
-    internal static int fr(CAutoTrackingLib* p, sbyte* IpAddress)
+    internal static int Init(CAutoTrackingLib* p, sbyte* IpAddress)
     {
         string address = Text(IpAddress);
         if (string.IsNullOrEmpty(address))
@@ -108,31 +108,31 @@ internal static unsafe class Module1
         return E_NOERROR;
     }
 
-    internal static int fr(CAutoTrackingLib* p, sbyte* IpAddress, short MaxZoomRatio, short CameraPosHeight, short TargetDistance, short TargetAngle)
+    internal static int Init(CAutoTrackingLib* p, sbyte* IpAddress, short MaxZoomRatio, short CameraPosHeight, short TargetDistance, short TargetAngle)
     {
-        int err = fr(p, IpAddress);
+        int err = Init(p, IpAddress);
         if (err == E_NOERROR)
         {
-            fp(p, MaxZoomRatio);
-            fo(p, CameraPosHeight);
-            fn(p, TargetDistance);
-            fm(p, TargetAngle);
+            SetCameraMaxZoomRatio(p, MaxZoomRatio);
+            SetCameraPosHeight(p, CameraPosHeight);
+            SetTargetDistance(p, TargetDistance);
+            SetTargetAngle(p, TargetAngle);
         }
         return err;
     }
 
-    internal static void fq(CAutoTrackingLib* p) { Device(p).Connected = false; }
+    internal static void Clear(CAutoTrackingLib* p) { Device(p).Connected = false; }
 
-    internal static int fp(CAutoTrackingLib* p, short v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.MaxZoomRatio = v; return E_NOERROR; }
+    internal static int SetCameraMaxZoomRatio(CAutoTrackingLib* p, short v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.MaxZoomRatio = v; return E_NOERROR; }
 
-    internal static int fo(CAutoTrackingLib* p, short v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.CameraPosHeight = v; return E_NOERROR; }
+    internal static int SetCameraPosHeight(CAutoTrackingLib* p, short v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.CameraPosHeight = v; return E_NOERROR; }
 
-    internal static int fn(CAutoTrackingLib* p, short v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.TargetDistance = v; return E_NOERROR; }
+    internal static int SetTargetDistance(CAutoTrackingLib* p, short v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.TargetDistance = v; return E_NOERROR; }
 
-    internal static int fm(CAutoTrackingLib* p, short v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.TargetAngle = v; return E_NOERROR; }
+    internal static int SetTargetAngle(CAutoTrackingLib* p, short v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.TargetAngle = v; return E_NOERROR; }
 
-    /// <summary>GetJpegImageData: the blank frame; the tracking rectangle is the tracking target.</summary>
-    internal static int fl(CAutoTrackingLib* p, sbyte* data, uint* length, ushort* width, ushort* height, int* x1, int* y1, int* w1, int* h1, int* x2, int* y2, int* w2, int* h2, int* x3, int* y3, int* w3, int* h3, int* x4, int* y4, int* w4, int* h4)
+    /// <summary>The blank frame; the tracking rectangle is the tracking target.</summary>
+    internal static int GetJpegImageData(CAutoTrackingLib* p, sbyte* data, uint* length, ushort* width, ushort* height, int* x1, int* y1, int* w1, int* h1, int* x2, int* y2, int* w2, int* h2, int* x3, int* y3, int* w3, int* h3, int* x4, int* y4, int* w4, int* h4)
     {
         TrackingDevice d;
         if (Off(p, out d))
@@ -153,7 +153,7 @@ internal static unsafe class Module1
         return E_NOERROR;
     }
 
-    internal static int fj(CAutoTrackingLib* p, sbyte n)
+    internal static int CamCmdLoadPreset(CAutoTrackingLib* p, sbyte n)
     {
         TrackingDevice d;
         if (Off(p, out d)) return E_NO_CAMERA_CONNECTION;
@@ -162,7 +162,7 @@ internal static unsafe class Module1
         return E_NOERROR;
     }
 
-    internal static int fi(CAutoTrackingLib* p, sbyte n)
+    internal static int CamCmdSavePreset(CAutoTrackingLib* p, sbyte n)
     {
         TrackingDevice d;
         if (Off(p, out d)) return E_NO_CAMERA_CONNECTION;
@@ -171,11 +171,11 @@ internal static unsafe class Module1
         return E_NOERROR;
     }
 
-    internal static int fh(CAutoTrackingLib* p) { TrackingDevice d; return Off(p, out d) ? E_NO_CAMERA_CONNECTION : E_NOERROR; }
+    internal static int CamCmdReset(CAutoTrackingLib* p) { TrackingDevice d; return Off(p, out d) ? E_NO_CAMERA_CONNECTION : E_NOERROR; }
 
-    internal static int fg(CAutoTrackingLib* p) { TrackingDevice d; return Off(p, out d) ? E_NO_CAMERA_CONNECTION : E_NOERROR; }
+    internal static int CamCmdStop(CAutoTrackingLib* p) { TrackingDevice d; return Off(p, out d) ? E_NO_CAMERA_CONNECTION : E_NOERROR; }
 
-    internal static int ff(CAutoTrackingLib* p, double pan, double tilt)
+    internal static int CamCmdSetPanTiltSpeed(CAutoTrackingLib* p, double pan, double tilt)
     {
         TrackingDevice d;
         if (Off(p, out d)) return E_NO_CAMERA_CONNECTION;
@@ -185,21 +185,21 @@ internal static unsafe class Module1
         return E_NOERROR;
     }
 
-    internal static int fe(CAutoTrackingLib* p, double v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; if (!Unit(v)) return E_INVALID_ARG; d.PanSpeed = v; return E_NOERROR; }
+    internal static int CamCmdSetPanSpeed(CAutoTrackingLib* p, double v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; if (!Unit(v)) return E_INVALID_ARG; d.PanSpeed = v; return E_NOERROR; }
 
-    internal static int fd(CAutoTrackingLib* p, double v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; if (!Unit(v)) return E_INVALID_ARG; d.TiltSpeed = v; return E_NOERROR; }
+    internal static int CamCmdSetTiltSpeed(CAutoTrackingLib* p, double v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; if (!Unit(v)) return E_INVALID_ARG; d.TiltSpeed = v; return E_NOERROR; }
 
-    internal static int fc(CAutoTrackingLib* p, double v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; if (!Unit(v)) return E_INVALID_ARG; d.ZoomSpeed = v; return E_NOERROR; }
+    internal static int CamCmdSetZoomSpeed(CAutoTrackingLib* p, double v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; if (!Unit(v)) return E_INVALID_ARG; d.ZoomSpeed = v; return E_NOERROR; }
 
-    internal static int fb(CAutoTrackingLib* p, double v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; if (!Unit(v)) return E_INVALID_ARG; d.ZoomPos = v; return E_NOERROR; }
+    internal static int CamCmdSetZoomPos(CAutoTrackingLib* p, double v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; if (!Unit(v)) return E_INVALID_ARG; d.ZoomPos = v; return E_NOERROR; }
 
-    internal static int fa(CAutoTrackingLib* p, double* v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; *v = d.ZoomPos; return E_NOERROR; }
+    internal static int CamCmdGetZoomPos(CAutoTrackingLib* p, double* v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; *v = d.ZoomPos; return E_NOERROR; }
 
-    internal static int ez(CAutoTrackingLib* p, sbyte v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; if (v < 0 || v > 3) return E_INVALID_ARG; d.AngleType = v; return E_NOERROR; }
+    internal static int SetAngleType(CAutoTrackingLib* p, sbyte v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; if (v < 0 || v > 3) return E_INVALID_ARG; d.AngleType = v; return E_NOERROR; }
 
-    internal static int ey(CAutoTrackingLib* p, sbyte* v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; *v = d.AngleType; return E_NOERROR; }
+    internal static int GetAngleType(CAutoTrackingLib* p, sbyte* v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; *v = d.AngleType; return E_NOERROR; }
 
-    internal static int ex(CAutoTrackingLib* p, double upper, double fullBody, double full)
+    internal static int SetAngleTypeZoomPos(CAutoTrackingLib* p, double upper, double fullBody, double full)
     {
         TrackingDevice d;
         if (Off(p, out d)) return E_NO_CAMERA_CONNECTION;
@@ -209,7 +209,7 @@ internal static unsafe class Module1
         return E_NOERROR;
     }
 
-    internal static int ew(CAutoTrackingLib* p, double* upper, double* fullBody, double* full)
+    internal static int GetAngleTypeZoomPos(CAutoTrackingLib* p, double* upper, double* fullBody, double* full)
     {
         TrackingDevice d;
         if (Off(p, out d)) return E_NO_CAMERA_CONNECTION;
@@ -219,7 +219,7 @@ internal static unsafe class Module1
         return E_NOERROR;
     }
 
-    internal static int ev(CAutoTrackingLib* p, ushort x, ushort y)
+    internal static int SetTrackingTargetPos(CAutoTrackingLib* p, ushort x, ushort y)
     {
         TrackingDevice d;
         if (Off(p, out d)) return E_NO_CAMERA_CONNECTION;
@@ -229,11 +229,11 @@ internal static unsafe class Module1
         return E_NOERROR;
     }
 
-    internal static int eu(CAutoTrackingLib* p, sbyte v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.TrackingAction = v != 0; return E_NOERROR; }
+    internal static int SetTrackingAction(CAutoTrackingLib* p, sbyte v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.TrackingAction = v != 0; return E_NOERROR; }
 
-    internal static int et(CAutoTrackingLib* p, sbyte v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.DetectAuto = v != 0; return E_NOERROR; }
+    internal static int SetDetectMode(CAutoTrackingLib* p, sbyte v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.DetectAuto = v != 0; return E_NOERROR; }
 
-    internal static int es(CAutoTrackingLib* p, ushort x, ushort y)
+    internal static int SetControlCenterPos(CAutoTrackingLib* p, ushort x, ushort y)
     {
         TrackingDevice d;
         if (Off(p, out d)) return E_NO_CAMERA_CONNECTION;
@@ -243,9 +243,9 @@ internal static unsafe class Module1
         return E_NOERROR;
     }
 
-    internal static int er(CAutoTrackingLib* p, ushort* x, ushort* y) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; *x = d.CenterX; *y = d.CenterY; return E_NOERROR; }
+    internal static int GetControlCenterPos(CAutoTrackingLib* p, ushort* x, ushort* y) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; *x = d.CenterX; *y = d.CenterY; return E_NOERROR; }
 
-    internal static int eq(CAutoTrackingLib* p, int* x, int* y, int* w, int* h)
+    internal static int GetControlCenterPosArea(CAutoTrackingLib* p, int* x, int* y, int* w, int* h)
     {
         TrackingDevice d;
         if (Off(p, out d)) return E_NO_CAMERA_CONNECTION;
@@ -256,16 +256,16 @@ internal static unsafe class Module1
         return E_NOERROR;
     }
 
-    internal static int ep(CAutoTrackingLib* p, sbyte mode, ushort wait) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.LostAction = mode; d.LostWaitTime = wait; return E_NOERROR; }
+    internal static int SetTargetLostAction(CAutoTrackingLib* p, sbyte mode, ushort wait) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.LostAction = mode; d.LostWaitTime = wait; return E_NOERROR; }
 
-    internal static int ep(CAutoTrackingLib* p, sbyte mode) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.LostAction = mode; return E_NOERROR; }
+    internal static int SetTargetLostAction(CAutoTrackingLib* p, sbyte mode) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.LostAction = mode; return E_NOERROR; }
 
-    internal static int eo(CAutoTrackingLib* p, sbyte v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.AutoStart = v != 0; return E_NOERROR; }
+    internal static int SetAutoTrackingStartMode(CAutoTrackingLib* p, sbyte v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.AutoStart = v != 0; return E_NOERROR; }
 
-    internal static int en(CAutoTrackingLib* p, sbyte face, sbyte upperBody) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.FaceDetection = face != 0; d.UpperBodyDetection = upperBody != 0; return E_NOERROR; }
+    internal static int SetObjectDetectionMode(CAutoTrackingLib* p, sbyte face, sbyte upperBody) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.FaceDetection = face != 0; d.UpperBodyDetection = upperBody != 0; return E_NOERROR; }
 
-    /// <summary>GetTrackingState: bit 1 connected, bit 32 tracking action on, bit 64 detect mode auto.</summary>
-    internal static int em(CAutoTrackingLib* p, int* state)
+    /// <summary>Bit 1 connected, bit 32 tracking action on, bit 64 detect mode auto.</summary>
+    internal static int GetTrackingState(CAutoTrackingLib* p, int* state)
     {
         TrackingDevice d;
         if (Off(p, out d)) return E_NO_CAMERA_CONNECTION;
@@ -273,11 +273,11 @@ internal static unsafe class Module1
         return E_NOERROR;
     }
 
-    internal static int el(CAutoTrackingLib* p, sbyte v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.Sensitivity = v; return E_NOERROR; }
+    internal static int SetSensitivity(CAutoTrackingLib* p, sbyte v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.Sensitivity = v; return E_NOERROR; }
 
-    internal static int ek(CAutoTrackingLib* p, sbyte* v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; *v = d.Sensitivity; return E_NOERROR; }
+    internal static int GetSensitivity(CAutoTrackingLib* p, sbyte* v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; *v = d.Sensitivity; return E_NOERROR; }
 
-    internal static int ej(CAutoTrackingLib* p, int x, int y, int w, int h)
+    internal static int SetTrackingMaskArea(CAutoTrackingLib* p, int x, int y, int w, int h)
     {
         TrackingDevice d;
         if (Off(p, out d)) return E_NO_CAMERA_CONNECTION;
@@ -285,7 +285,7 @@ internal static unsafe class Module1
         return E_NOERROR;
     }
 
-    internal static int ei(CAutoTrackingLib* p, int* x, int* y, int* w, int* h)
+    internal static int GetTrackingMaskArea(CAutoTrackingLib* p, int* x, int* y, int* w, int* h)
     {
         TrackingDevice d;
         if (Off(p, out d)) return E_NO_CAMERA_CONNECTION;
@@ -296,7 +296,7 @@ internal static unsafe class Module1
         return E_NOERROR;
     }
 
-    internal static int eh(CAutoTrackingLib* p, int x1, int y1, int w1, int h1, int x2, int y2, int w2, int h2)
+    internal static int SetAutoDetectMaskArea(CAutoTrackingLib* p, int x1, int y1, int w1, int h1, int x2, int y2, int w2, int h2)
     {
         TrackingDevice d;
         if (Off(p, out d)) return E_NO_CAMERA_CONNECTION;
@@ -304,13 +304,13 @@ internal static unsafe class Module1
         return E_NOERROR;
     }
 
-    internal static int eg(CAutoTrackingLib* p, int v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.TemplateMatchingPriority = v; return E_NOERROR; }
+    internal static int SetTemplateMatchingPriority(CAutoTrackingLib* p, int v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.TemplateMatchingPriority = v; return E_NOERROR; }
 
-    internal static int ef(CAutoTrackingLib* p, int* v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; *v = d.TemplateMatchingPriority; return E_NOERROR; }
+    internal static int GetTemplateMatchingPriority(CAutoTrackingLib* p, int* v) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; *v = d.TemplateMatchingPriority; return E_NOERROR; }
 
-    internal static int ee(CAutoTrackingLib* p, sbyte* path) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.SceneFile = Text(path); return E_NOERROR; }
+    internal static int SetSceneFile(CAutoTrackingLib* p, sbyte* path) { TrackingDevice d; if (Off(p, out d)) return E_NO_CAMERA_CONNECTION; d.SceneFile = Text(path); return E_NOERROR; }
 
-    internal static int ed(CAutoTrackingLib* p, ushort x, ushort y) { return es(p, x, y); }
+    internal static int SetTrackingCentering(CAutoTrackingLib* p, ushort x, ushort y) { return SetControlCenterPos(p, x, y); }
 
     /// <summary>GetActivationStatus: the licence. This stand-in always refuses.</summary>
     internal static int ec(CAutoTrackingLib* p, byte* status, byte* licenseCount)
@@ -325,8 +325,8 @@ internal static unsafe class Module1
         return E_NOERROR;
     }
 
-    /// <summary>GetLibraryVersion: the stand-in's own version, 1.0.0.</summary>
-    internal static int eb(CAutoTrackingLib* p, byte* major, byte* minor, byte* build)
+    /// <summary>The stand-in's own version, 1.0.0.</summary>
+    internal static int GetLibraryVersion(CAutoTrackingLib* p, byte* major, byte* minor, byte* build)
     {
         *major = 1;
         *minor = 0;

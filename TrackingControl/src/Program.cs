@@ -24,51 +24,51 @@ namespace TrackingControl
       // A separate wrapper instance used only for activation and version queries; it is shared
       // with the periodic status thread.
       CommonValue.ActivateCheckLib = new CAutoTrackingLib_Wrapper();
-      TrackingControl.Program.getAppStatus();
-      int num = TrackingControl.Properties.Settings.Default.ExecMode;
-      int localModeTimeout = TrackingControl.Properties.Settings.Default.LocalModeTimeout;
+      getAppStatus();
+      int execMode = Properties.Settings.Default.ExecMode;
+      int localModeTimeout = Properties.Settings.Default.LocalModeTimeout;
       CommonValue.InitialConnectionFlag = false;
       Stopwatch stopwatch = new Stopwatch();
-      CommonValue.Logger.Info((object)("Tracking Control Start - Mode:" + num.ToString()));
-      TrackingControl.Program.checkCameraJson();
-      string str = num != 0 ? "ws://0.0.0.0:" + TrackingControl.Properties.Settings.Default.WebSocketPort.ToString() : "ws://127.0.0.1:" + TrackingControl.Properties.Settings.Default.WebSocketPort.ToString();
-      ComWebApp comWebApp = new ComWebApp(str);
-      int port = TrackingControl.Properties.Settings.Default.MaxCameraNum;
-      CommonValue.CameraArray = new Camera[port];
-      bool flag = true;
-      for (int index = 0; index < port; ++index)
+      CommonValue.Logger.Info("Tracking Control Start - Mode:" + execMode.ToString());
+      checkCameraJson();
+      string serverAddress = execMode != CommonValue.EXEC_MODE_LOCAL ? "ws://0.0.0.0:" + Properties.Settings.Default.WebSocketPort.ToString() : "ws://127.0.0.1:" + Properties.Settings.Default.WebSocketPort.ToString();
+      ComWebApp comWebApp = new ComWebApp(serverAddress);
+      int maxCameraNum = Properties.Settings.Default.MaxCameraNum;
+      CommonValue.CameraArray = new Camera[maxCameraNum];
+      bool allEnabled = true;
+      for (int index = 0; index < maxCameraNum; ++index)
       {
         ushort id = (ushort) (index + 1);
         CommonValue.CameraArray[index] = new Camera(id);
         // Any camera that is not enabled makes the whole configuration invalid, and the program
         // exits without starting the server.
         if (!CommonValue.CameraArray[index].Setting.Enable)
-          flag = false;
+          allEnabled = false;
       }
-      if (flag)
+      if (allEnabled)
       {
         JsonFileControl.UpdateCameraJson();
-        string str2 = "camera.json is OK";
-        CommonValue.Logger.Info((object)str2);
-        Fleck.FleckLog.Info(str2, (Exception)null);
+        string message = "camera.json is OK";
+        CommonValue.Logger.Info(message);
+        Fleck.FleckLog.Info(message);
         comWebApp.Start();
-        if (num == 0)
+        if (execMode == CommonValue.EXEC_MODE_LOCAL)
           stopwatch.Start();
       }
       else
       {
         string message = "camera.json is NG";
-        CommonValue.Logger.Error((object)message);
+        CommonValue.Logger.Error(message);
         return;
       }
-      ThreadPool.QueueUserWorkItem(new WaitCallback(TrackingControl.Program.updateAppStatus));
+      ThreadPool.QueueUserWorkItem(new WaitCallback(updateAppStatus));
       // Polls every 10 ms. In mode 0 it exits on timeout or disconnect; in other modes it runs
       // until the process is killed.
       while (true)
       {
-        if (num == 0)
+        if (execMode == CommonValue.EXEC_MODE_LOCAL)
         {
-          if (TrackingControl.Program.checkApplicationStop(localModeTimeout, (int) stopwatch.ElapsedMilliseconds))
+          if (checkApplicationStop(localModeTimeout, (int) stopwatch.ElapsedMilliseconds))
           {
             stopwatch.Stop();
             return;
@@ -82,19 +82,19 @@ namespace TrackingControl
     /// Before the first connection, only the timeout applies; after it, the program stops as soon
     /// as the socket list is empty.
     /// </summary>
-    private static bool checkApplicationStop(int localModeTimeout, int elaspedTime)
+    private static bool checkApplicationStop(int localModeTimeout, int elapsedTime)
     {
       if (CommonValue.InitialConnectionFlag)
       {
         if (CommonValue.SocketList.Count == 0)
         {
-          CommonValue.Logger.Info((object)"Tracking Control Stop(All Connection Finished)");
+          CommonValue.Logger.Info("Tracking Control Stop(All Connection Finished)");
           return true;
         }
       }
-      else if (elaspedTime >= localModeTimeout)
+      else if (elapsedTime >= localModeTimeout)
       {
-        CommonValue.Logger.Info((object)"Tracking Control Stop(Connection Timeout)");
+        CommonValue.Logger.Info("Tracking Control Stop(Connection Timeout)");
         return true;
       }
       return false;
@@ -120,15 +120,15 @@ namespace TrackingControl
         CommonValue.Logger.Error((object)("GetActivationStatus is Failed:" + err1.ToString()));
       }
       CommonValue.LicenseCountUsing = (byte) 0;
-      byte result3;
-      byte result4;
-      byte result5;
-      int err2 = CommonValue.ActivateCheckLib.GetLibraryVersion(&result3, &result4, &result5);
+      byte major;
+      byte minor;
+      byte build;
+      int err2 = CommonValue.ActivateCheckLib.GetLibraryVersion(&major, &minor, &build);
       if (err2 == 0)
       {
-        CommonValue.AppVerLibraryMajor = (byte) result3;
-        CommonValue.AppVerLibraryMinor = (byte) result4;
-        CommonValue.AppVerLibraryBuild = (byte) result5;
+        CommonValue.AppVerLibraryMajor = major;
+        CommonValue.AppVerLibraryMinor = minor;
+        CommonValue.AppVerLibraryBuild = build;
       }
       else
       {
@@ -136,7 +136,7 @@ namespace TrackingControl
         CommonValue.AppVerLibraryMajor = byte.MaxValue;
         CommonValue.AppVerLibraryMinor = byte.MaxValue;
         CommonValue.AppVerLibraryBuild = byte.MaxValue;
-        CommonValue.Logger.Error((object)("GetLibraryVersion is Failed:" + err2.ToString()));
+        CommonValue.Logger.Error("GetLibraryVersion is Failed:" + err2.ToString());
       }
      Version version = Assembly.GetExecutingAssembly().GetName().Version;
       CommonValue.AppVerTrackingMajor = (byte) version.Major;
@@ -158,7 +158,7 @@ namespace TrackingControl
       }
       catch (Exception ex)
       {
-        CommonValue.Logger.Error((object)ex.Message);
+        CommonValue.Logger.Error(ex.Message);
       }
     }
 
@@ -172,12 +172,12 @@ namespace TrackingControl
       {
         try
         {
-          TrackingControl.Program.getAppStatus();
+          getAppStatus();
         }
         catch (Exception ex)
         {
-          CommonValue.Logger.Error((object)"Update App Status is failed");
-          CommonValue.Logger.Error((object)ex.Message);
+          CommonValue.Logger.Error("Update App Status is failed");
+          CommonValue.Logger.Error(ex.Message);
         }
         finally
         {

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Management;
 using System.Text;
 using System.Linq;
@@ -44,7 +43,7 @@ namespace TrackingControl
       this.Setting = new CameraSetting(id);
       this.TrackingLib = new CAutoTrackingLib_Wrapper();
       this.Status = new CameraStatus();
-      this.ImageBuffer = new byte[(int)MAX_IMAGE_BUF_SIZE];
+      this.ImageBuffer = new byte[MAX_IMAGE_BUF_SIZE];
       this.ImageBufferLength = 0;
       // MaxValue acts as "no frame yet"; the position setters compare against these, so until a
       // frame arrives almost any coordinate passes their range check.
@@ -55,7 +54,7 @@ namespace TrackingControl
       this.TrackingArea = new SQUAREDATA();
       this.FaceDetectionArea = new SQUAREDATA();
       this.UpperBodyDetectionArea = new SQUAREDATA();
-      this.IsInitialized = 0;
+      this.IsInitialized = CommonValue.NOT_INITIALIZED;
     }
 
     /// <summary>
@@ -70,18 +69,15 @@ namespace TrackingControl
           throw new NullReferenceException();
         if (this.pingChecker != null)
           this.pingChecker.Dispose();
-        this.pingChecker = new ManagementObject(string.Format("Win32_PingStatus.address='{0}'", (object)this.Setting.IpAddress));
+        this.pingChecker = new ManagementObject(string.Format("Win32_PingStatus.address='{0}'", this.Setting.IpAddress));
         // Reading the property runs the WMI ping; the unboxing cast expects StatusCode as a uint,
         // and a null value (for example, an unresolved host) throws and falls into the catch.
-        uint num = (uint)this.pingChecker.Properties["StatusCode"].Value;
-        if (num == 0U)
-          return true;
-        return false;
+        return (uint)this.pingChecker.Properties["StatusCode"].Value == 0U;
       }
       catch (Exception ex)
       {
-        CommonValue.Logger.Error((object)ex.Message);
-        this.IsInitialized = 0;
+        CommonValue.Logger.Error(ex.Message);
+        this.IsInitialized = CommonValue.NOT_INITIALIZED;
         return false;
       }
     }
@@ -94,15 +90,15 @@ namespace TrackingControl
     public unsafe void InitCamera()
     {
       // Marks the camera as busy so other callers that check for 1 skip it while Init runs.
-      this.IsInitialized = 2;
+      this.IsInitialized = CommonValue.INITIALIZING;
       if (this.TrackingLib == null)
       {
-        this.IsInitialized = 0;
+        this.IsInitialized = CommonValue.NOT_INITIALIZED;
       }
       else
       {
-        CommonValue.Logger.Info((object)("Camera ID:" + this.ID.ToString() + " Initializing..."));
-        Fleck.FleckLog.Info("Camera ID:" + this.ID.ToString() + " Initializing...", (Exception)null);
+        CommonValue.Logger.Info("Camera ID:" + this.ID.ToString() + " Initializing...");
+        Fleck.FleckLog.Info("Camera ID:" + this.ID.ToString() + " Initializing...");
         int err;
         try
         {
@@ -111,7 +107,7 @@ namespace TrackingControl
           int index = 0;
           for (int index1 = 0; index1 < bytes.Length; ++index1)
           {
-            if (bytes[index1] != (byte)0)
+            if (bytes[index1] != 0)
             {
               ipaddress[index] = (sbyte)bytes[index1];
               ++index;
@@ -122,15 +118,15 @@ namespace TrackingControl
         }
         catch (Exception ex)
         {
-          CommonValue.Logger.Error((object)ex.Message);
-          // -99 is this class's own failure code, used when the call throws or when an argument is
-          // rejected before reaching the library.
-          err = -99;
+          CommonValue.Logger.Error(ex.Message);
+          // E_NG (-99) is this class's own failure code, used when the call throws or when an
+          // argument is rejected before reaching the library.
+          err = CommonValue.E_NG;
         }
         if (err != 0)
         {
-          CommonValue.Logger.Error((object)("Init is Failed:" + err.ToString()));
-          Fleck.FleckLog.Info("Init is Failed:" + err.ToString(), (Exception)null);
+          CommonValue.Logger.Error("Init is Failed:" + err.ToString());
+          Fleck.FleckLog.Info("Init is Failed:" + err.ToString());
           // Finalizing leaves TrackingLib null, so it is recreated here; otherwise every later
           // call would dereference null.
           this.finalizeTrackingLib();
@@ -142,9 +138,9 @@ namespace TrackingControl
           // sent only when a later settings update changes it.
           this.updateTrackingLibSetting(false);
           this.UpdateCameraStatus();
-          this.IsInitialized = (ushort)1;
-          CommonValue.Logger.Info((object)("Camera ID:" + this.ID.ToString() + " Initialized!"));
-          Fleck.FleckLog.Info("Camera ID:" + this.ID.ToString() + " Initialized!", (Exception)null);
+          this.IsInitialized = CommonValue.INITIALIZED;
+          CommonValue.Logger.Info("Camera ID:" + this.ID.ToString() + " Initialized!");
+          Fleck.FleckLog.Info("Camera ID:" + this.ID.ToString() + " Initialized!");
         }
       }
     }
@@ -161,24 +157,24 @@ namespace TrackingControl
     /// </summary>
     public int UpdateCameraSetting(CameraSetting update)
     {
-      int num;
+      int result;
       if (this.Setting.CheckValues(update))
       {
-        num = 0;
+        result = CommonValue.NOT_UPDATED;
       }
       else
       {
         if (this.Setting.IpAddress != update.IpAddress)
-          num = 2;
+          result = CommonValue.REQUIRE_RESTART;
         else
-          num = 1;
+          result = CommonValue.UPDATED;
         // Computed before Setting is replaced, because the comparison needs the old value.
         bool changed = this.Setting.TemplateMatchingLevel != update.TemplateMatchingLevel;
         this.Setting = update;
-        if ((int)this.IsInitialized == 1)
+        if (this.IsInitialized == CommonValue.INITIALIZED)
           this.updateTrackingLibSetting(changed);
       }
-      return num;
+      return result;
     }
 
     /// <summary>
@@ -189,52 +185,52 @@ namespace TrackingControl
     public unsafe int UpdateCameraStatus()
     {
       if (this.TrackingLib == null)
-        return 0;
+        return CommonValue.NOT_UPDATED;
       CameraStatus cameraStatus = new CameraStatus();
       int state = 0;
-      int err2;
-      int angleType;
-      int controlCenterPos;
-      int controlPosArea;
-      if ((int)this.IsInitialized == 1)
+      int err;
+      int errAngleType;
+      int errCenterPos;
+      int errCenterArea;
+      if (this.IsInitialized == CommonValue.INITIALIZED)
       {
-        err2 = this.TrackingLib.GetTrackingState(&state);
+        err = this.TrackingLib.GetTrackingState(&state);
         sbyte angle_type;
-        angleType = this.TrackingLib.GetAngleType(&angle_type);
+        errAngleType = this.TrackingLib.GetAngleType(&angle_type);
         ushort x;
         ushort y;
-        controlCenterPos = this.TrackingLib.GetControlCenterPos(&x, &y);
+        errCenterPos = this.TrackingLib.GetControlCenterPos(&x, &y);
         int area_x;
         int area_y;
         int area_width;
         int area_height;
-        controlPosArea = this.TrackingLib.GetControlCenterPosArea(&area_x, &area_y, &area_width, &area_height);
-        if (err2 == 0)
+        errCenterArea = this.TrackingLib.GetControlCenterPosArea(&area_x, &area_y, &area_width, &area_height);
+        if (err == 0)
         {
           // State bits as decoded here: 1 is connection, 2 is detection, 8 is lost, 16 is angle
           // (inverted), 32 is tracking, and 64 is the auto detect mode.
-          cameraStatus.Connection = ((long)state & 1L) != 0L;
-          cameraStatus.Detection = ((long)state & 2L) != 0L;
-          cameraStatus.Tracking = ((long)state & 32L) != 0L;
-          cameraStatus.Lost = ((long)state & 8L) != 0L;
+          cameraStatus.Connection = (state & 1) != 0;
+          cameraStatus.Detection = (state & 2) != 0;
+          cameraStatus.Tracking = (state & 32) != 0;
+          cameraStatus.Lost = (state & 8) != 0;
           // The angle flag is stored inverted: bit 16 set gives false. constructData inverts it
           // again when it builds the messages.
-          cameraStatus.Angle = (((long)state & 16L) != 0L ? 0 : 1) != 0;
+          cameraStatus.Angle = (state & 16) == 0;
           cameraStatus.Preset[0] = true;
           cameraStatus.Preset[1] = true;
           cameraStatus.Preset[2] = true;
-          if (angleType == 0)
+          if (errAngleType == 0)
             cameraStatus.AngleType = (ushort)angle_type;
           else
-            CommonValue.Logger.Error((object)("GetAngleType is Failed:" + angleType.ToString()));
-          if (controlCenterPos == 0)
+            CommonValue.Logger.Error("GetAngleType is Failed:" + errAngleType.ToString());
+          if (errCenterPos == 0)
           {
             cameraStatus.TargetPosition[0] = x;
             cameraStatus.TargetPosition[1] = y;
           }
           else
-            CommonValue.Logger.Error((object)("GetControlCenterPos is Failed:" + controlCenterPos.ToString()));
-          if (controlPosArea == 0)
+            CommonValue.Logger.Error("GetControlCenterPos is Failed:" + errCenterPos.ToString());
+          if (errCenterArea == 0)
           {
             cameraStatus.TargetPositionSetArea.area_x = area_x;
             cameraStatus.TargetPositionSetArea.area_y = area_y;
@@ -242,42 +238,42 @@ namespace TrackingControl
             cameraStatus.TargetPositionSetArea.area_height = area_height;
           }
           else
-            CommonValue.Logger.Error((object)("GetControlCenterPosArea is Failed:" + controlPosArea.ToString()));
+            CommonValue.Logger.Error("GetControlCenterPosArea is Failed:" + errCenterArea.ToString());
         }
-        else if (err2 != -8)
-          CommonValue.Logger.Error((object)("GetTrackingState is Failed:" + err2.ToString()));
+        else if (err != CommonValue.E_INSUFFICIENT_MEMORY)
+          CommonValue.Logger.Error("GetTrackingState is Failed:" + err.ToString());
       }
       else
-        err2 = -99;
-      int num1;
+        err = CommonValue.E_NG;
+      int result;
       // TargetPositionSetArea is not part of CheckValues, so a change in that area alone yields 0
       // and does not count as a change.
       if (this.Status.CheckValues(cameraStatus))
       {
-        num1 = 0;
+        result = CommonValue.NOT_UPDATED;
       }
       else
       {
-        num1 = 1;
+        result = CommonValue.UPDATED;
       }
       this.Status = cameraStatus;
       // Keeps Setting.Detection in step with the mode the library reports, so a mode switched on
       // the camera side reaches the stored settings.
-      if (err2 == 0 && (int)this.IsInitialized == 1)
+      if (err == 0 && this.IsInitialized == CommonValue.INITIALIZED)
       {
-        bool flag = ((long)state & 64L) != 0L;
-        if (this.Setting.Detection == "auto" && !flag)
+        bool autoDetect = (state & 64) != 0;
+        if (this.Setting.Detection == "auto" && !autoDetect)
         {
           this.Setting.Detection = "manual";
-          num1 += 10;
+          result += CommonValue.REQUIRE_SETTING_UPDATE;
         }
-        if (this.Setting.Detection == "manual" && flag)
+        if (this.Setting.Detection == "manual" && autoDetect)
         {
           this.Setting.Detection = "auto";
-          num1 += 10;
+          result += CommonValue.REQUIRE_SETTING_UPDATE;
         }
       }
-      return num1;
+      return result;
     }
 
     public unsafe int UpdateCameraImageData()
@@ -285,7 +281,7 @@ namespace TrackingControl
       int err;
       // Set before the call: the library reads it as the buffer capacity and writes back the
       // actual JPEG length.
-      uint imgLength = TrackingControl.Camera.MAX_IMAGE_BUF_SIZE;
+      uint imgLength = MAX_IMAGE_BUF_SIZE;
       // Pins ImageBuffer so the native code can write into it without the GC moving it.
       fixed (byte* imgData = this.ImageBuffer)
       {
@@ -337,23 +333,17 @@ namespace TrackingControl
 
     public unsafe bool GetConnected()
     {
-      if (this.TrackingLib == null || (int)this.IsInitialized != 1)
+      if (this.TrackingLib == null || this.IsInitialized != CommonValue.INITIALIZED)
         return false;
       int state;
       int err = this.TrackingLib.GetTrackingState(&state);
-      if (err == 0)
-      {
-        if (((long)state & 1L) == 0L)
-          return false;
-        return true;
-      }
-      return false;
+      return err == 0 && (state & 1) != 0;
     }
 
     public unsafe byte[] GetZoom()
     {
-      if ((int)this.IsInitialized != 1)
-        return (byte[])null;
+      if (this.IsInitialized != CommonValue.INITIALIZED)
+        return null;
       double position;
       int err = this.TrackingLib.CamCmdGetZoomPos(&position);
       if (err == 0)
@@ -363,40 +353,34 @@ namespace TrackingControl
         // values of 10 or more produce four or more characters.
         return Encoding.ASCII.GetBytes((position * 100.0).ToString("000"));
       }
-      CommonValue.Logger.Error((object)("CamCmdGetZoomPos is Failed:" + err.ToString()));
-      return (byte[])null;
+      CommonValue.Logger.Error("CamCmdGetZoomPos is Failed:" + err.ToString());
+      return null;
     }
 
     public byte[] GetPattern()
     {
-      string s = this.PatternArea.area_x.ToString() + "," + this.PatternArea.area_y.ToString() + "," + (object)this.PatternArea.area_width + "," + (object)this.PatternArea.area_height;
+      string s = this.PatternArea.area_x + "," + this.PatternArea.area_y + "," + this.PatternArea.area_width + "," + this.PatternArea.area_height;
       // Pads the text with zero bytes to a fixed 32-byte record. If the string is longer than 32
       // characters, the array size is negative and an OverflowException is thrown.
-      return Enumerable.ToArray<byte>(Enumerable.Concat<byte>((IEnumerable<byte>)Encoding.ASCII.GetBytes(s), (IEnumerable<byte>)new byte[32 - s.Length]));
+      return Encoding.ASCII.GetBytes(s).Concat(new byte[32 - s.Length]).ToArray();
     }
 
     public byte[] GetTrackingArea()
     {
-      string s = string.Concat(new object[4]
-      {
-        (object) this.TrackingArea.area_x,
-        (object) ",",
-        (object) this.TrackingArea.area_y,
-        (object) ","
-      }) + (object)this.TrackingArea.area_width + "," + (object)this.TrackingArea.area_height;
-      return Enumerable.ToArray<byte>(Enumerable.Concat<byte>((IEnumerable<byte>)Encoding.ASCII.GetBytes(s), (IEnumerable<byte>)new byte[32 - s.Length]));
+      string s = this.TrackingArea.area_x + "," + this.TrackingArea.area_y + "," + this.TrackingArea.area_width + "," + this.TrackingArea.area_height;
+      return Encoding.ASCII.GetBytes(s).Concat(new byte[32 - s.Length]).ToArray();
     }
 
     public byte[] GetFaceArea()
     {
-      string s = this.FaceDetectionArea.area_x.ToString() + "," + (object)this.FaceDetectionArea.area_y + "," + (object)this.FaceDetectionArea.area_width + "," + (object)this.FaceDetectionArea.area_height;
-      return Enumerable.ToArray<byte>(Enumerable.Concat<byte>((IEnumerable<byte>)Encoding.ASCII.GetBytes(s), (IEnumerable<byte>)new byte[32 - s.Length]));
+      string s = this.FaceDetectionArea.area_x + "," + this.FaceDetectionArea.area_y + "," + this.FaceDetectionArea.area_width + "," + this.FaceDetectionArea.area_height;
+      return Encoding.ASCII.GetBytes(s).Concat(new byte[32 - s.Length]).ToArray();
     }
 
     public byte[] GetUpperBodyArea()
     {
-      string s = this.UpperBodyDetectionArea.area_x.ToString() + "," + (object)this.UpperBodyDetectionArea.area_y + "," + (object)this.UpperBodyDetectionArea.area_width + "," + (object)this.UpperBodyDetectionArea.area_height;
-      return Enumerable.ToArray<byte>(Enumerable.Concat<byte>((IEnumerable<byte>)Encoding.ASCII.GetBytes(s), (IEnumerable<byte>)new byte[32 - s.Length]));
+      string s = this.UpperBodyDetectionArea.area_x + "," + this.UpperBodyDetectionArea.area_y + "," + this.UpperBodyDetectionArea.area_width + "," + this.UpperBodyDetectionArea.area_height;
+      return Encoding.ASCII.GetBytes(s).Concat(new byte[32 - s.Length]).ToArray();
     }
 
     public int SetTrackingTargetPos(ushort posX, ushort posY)
@@ -404,112 +388,112 @@ namespace TrackingControl
       // The < 0 test can never be true for ushort; only the upper bound against the last frame
       // size takes effect.
       if (posX < (ushort)0 || posX >= this.ImageWidth)
-        return -99;
+        return CommonValue.E_NG;
       if (posY < (ushort)0 || posY >= this.ImageHeight)
-        return -99;
-      int num = this.TrackingLib.SetTrackingTargetPos(posX, posY);
-      if (num != 0)
-        CommonValue.Logger.Error((object)("SetTrackingTargetPos is Failed:" + num.ToString()));
-      return num;
+        return CommonValue.E_NG;
+      int err = this.TrackingLib.SetTrackingTargetPos(posX, posY);
+      if (err != 0)
+        CommonValue.Logger.Error("SetTrackingTargetPos is Failed:" + err.ToString());
+      return err;
     }
 
     public int SetTrackingAction(bool action)
     {
-      int num;
+      int err;
       try
       {
         if (action)
-          num = this.TrackingLib.SetTrackingAction((sbyte)1);
+          err = this.TrackingLib.SetTrackingAction(1);
         else
-          num = this.TrackingLib.SetTrackingAction((sbyte)0);
-        if (num != 0)
-          CommonValue.Logger.Error((object)("SetTrackingAction is Failed:" + num.ToString()));
+          err = this.TrackingLib.SetTrackingAction(0);
+        if (err != 0)
+          CommonValue.Logger.Error("SetTrackingAction is Failed:" + err.ToString());
       }
       catch
       {
-        CommonValue.Logger.Error((object)("SetTrackingAction is Failed:" + (-99).ToString()));
-        num = -99;
+        CommonValue.Logger.Error("SetTrackingAction is Failed:" + CommonValue.E_NG.ToString());
+        err = CommonValue.E_NG;
       }
-      return num;
+      return err;
     }
 
     public int SetControlCenterPos(ushort posX, ushort posY)
     {
-      if (posX < (ushort)0 || (int)posX >= (int)this.ImageWidth)
-        return -99;
-      if (posY < (ushort)0 || (int)posY >= (int)this.ImageHeight)
-        return -99;
-      int num = this.TrackingLib.SetControlCenterPos(posX, posY);
-      if (num != 0)
-        CommonValue.Logger.Error((object)("SetControlCenterPos is Failed:" + num.ToString()));
-      return num;
+      if (posX < (ushort)0 || posX >= this.ImageWidth)
+        return CommonValue.E_NG;
+      if (posY < (ushort)0 || posY >= this.ImageHeight)
+        return CommonValue.E_NG;
+      int err = this.TrackingLib.SetControlCenterPos(posX, posY);
+      if (err != 0)
+        CommonValue.Logger.Error("SetControlCenterPos is Failed:" + err.ToString());
+      return err;
     }
 
     public int SetAngleType(ushort type)
     {
       // The ushort is narrowed to sbyte, so values above 127 wrap around to negative numbers.
-      int num = this.TrackingLib.SetAngleType((sbyte)type);
-      if (num != 0)
-        CommonValue.Logger.Error((object)("SetAngleType is Failed:" + num.ToString()));
-      return num;
+      int err = this.TrackingLib.SetAngleType((sbyte)type);
+      if (err != 0)
+        CommonValue.Logger.Error("SetAngleType is Failed:" + err.ToString());
+      return err;
     }
 
     public int SetPanSpeed(double speed)
     {
-      int num = this.TrackingLib.CamCmdSetPanSpeed(speed);
-      if (num != 0)
-        CommonValue.Logger.Error((object)("CamCmdSetPanSpeed is Failed:" + num.ToString()));
-      return num;
+      int err = this.TrackingLib.CamCmdSetPanSpeed(speed);
+      if (err != 0)
+        CommonValue.Logger.Error("CamCmdSetPanSpeed is Failed:" + err.ToString());
+      return err;
     }
 
     public int SetTiltSpeed(double speed)
     {
-      int num = this.TrackingLib.CamCmdSetTiltSpeed(speed);
-      if (num != 0)
-        CommonValue.Logger.Error((object)("CamCmdSetTiltSpeed is Failed:" + num.ToString()));
-      return num;
+      int err = this.TrackingLib.CamCmdSetTiltSpeed(speed);
+      if (err != 0)
+        CommonValue.Logger.Error("CamCmdSetTiltSpeed is Failed:" + err.ToString());
+      return err;
     }
 
     public int SetPanTiltSpeed(double pan, double tilt)
     {
-      int num = this.TrackingLib.CamCmdSetPanTiltSpeed(pan, tilt);
-      if (num != 0)
-        CommonValue.Logger.Error((object)("CamCmdSetPanTiltSpeed is Failed:" + num.ToString()));
-      return num;
+      int err = this.TrackingLib.CamCmdSetPanTiltSpeed(pan, tilt);
+      if (err != 0)
+        CommonValue.Logger.Error("CamCmdSetPanTiltSpeed is Failed:" + err.ToString());
+      return err;
     }
 
     public int SetZoomSpeed(double speed)
     {
-      int num = this.TrackingLib.CamCmdSetZoomSpeed(speed);
-      if (num != 0)
-        CommonValue.Logger.Error((object)("CamCmdSetZoomSpeed is Failed:" + num.ToString()));
-      return num;
+      int err = this.TrackingLib.CamCmdSetZoomSpeed(speed);
+      if (err != 0)
+        CommonValue.Logger.Error("CamCmdSetZoomSpeed is Failed:" + err.ToString());
+      return err;
     }
 
     public int SetZoomPosition(double position)
     {
-      int num = this.TrackingLib.CamCmdSetZoomPos(position);
-      if (num != 0)
-        CommonValue.Logger.Error((object)("CamCmdSetZoomPos is Failed:" + num.ToString()));
-      return num;
+      int err = this.TrackingLib.CamCmdSetZoomPos(position);
+      if (err != 0)
+        CommonValue.Logger.Error("CamCmdSetZoomPos is Failed:" + err.ToString());
+      return err;
     }
 
     public int LoadPreset(ushort number)
     {
       // The preset number is narrowed to sbyte; values above 127 wrap around before reaching the
       // library.
-      int num = this.TrackingLib.CamCmdLoadPreset((sbyte)number);
-      if (num != 0)
-        CommonValue.Logger.Error((object)("CamCmdLoadPreset is Failed:" + num.ToString()));
-      return num;
+      int err = this.TrackingLib.CamCmdLoadPreset((sbyte)number);
+      if (err != 0)
+        CommonValue.Logger.Error("CamCmdLoadPreset is Failed:" + err.ToString());
+      return err;
     }
 
     public int SavePreset(ushort number)
     {
-      int num = this.TrackingLib.CamCmdSavePreset((sbyte)number);
-      if (num != 0)
-        CommonValue.Logger.Error((object)("CamCmdSavePreset is Failed:" + num.ToString()));
-      return num;
+      int err = this.TrackingLib.CamCmdSavePreset((sbyte)number);
+      if (err != 0)
+        CommonValue.Logger.Error("CamCmdSavePreset is Failed:" + err.ToString());
+      return err;
     }
 
     public bool CheckDebugName()
@@ -525,46 +509,46 @@ namespace TrackingControl
     {
       int err = this.TrackingLib.SetCameraMaxZoomRatio((short)this.Setting.MaxZoom);
       if (err != 0)
-        CommonValue.Logger.Error((object)("SetCameraMaxZoomRatio is Failed:" + err.ToString()));
+        CommonValue.Logger.Error("SetCameraMaxZoomRatio is Failed:" + err.ToString());
       err = this.TrackingLib.SetCameraPosHeight((short)this.Setting.PositionHeight);
       if (err != 0)
-        CommonValue.Logger.Error((object)("SetCameraPosHeight is Failed:" + err.ToString()));
+        CommonValue.Logger.Error("SetCameraPosHeight is Failed:" + err.ToString());
       err = this.TrackingLib.SetTargetDistance((short)this.Setting.PositionDistance);
       if (err != 0)
-        CommonValue.Logger.Error((object)("SetTargetDistance is Failed:" + err.ToString()));
+        CommonValue.Logger.Error("SetTargetDistance is Failed:" + err.ToString());
       err = this.TrackingLib.SetTargetAngle(this.Setting.PositionAngle);
       if (err != 0)
-        CommonValue.Logger.Error((object)("SetTargetAngle is Failed:" + err.ToString()));
+        CommonValue.Logger.Error("SetTargetAngle is Failed:" + err.ToString());
       // Angle mode on sends 255 in place of a ratio. Otherwise the zoom percentage is divided by
       // 100, so 150 becomes 1.5.
-      double face_zoom_ratio = this.Setting.AngleMode[0] ? (double) byte.MaxValue : (double) this.Setting.AngleZoom[0] / 100.0;
-      double upper_zoom_ratio = this.Setting.AngleMode[1] ? (double) byte.MaxValue : (double) this.Setting.AngleZoom[1] / 100.0;
-      double full_zoom_ratio = this.Setting.AngleMode[2] ? (double) byte.MaxValue : (double) this.Setting.AngleZoom[2] / 100.0;
+      double face_zoom_ratio = this.Setting.AngleMode[0] ? CommonValue.VAL_ANGLE_AUTO : this.Setting.AngleZoom[0] / 100.0;
+      double upper_zoom_ratio = this.Setting.AngleMode[1] ? CommonValue.VAL_ANGLE_AUTO : this.Setting.AngleZoom[1] / 100.0;
+      double full_zoom_ratio = this.Setting.AngleMode[2] ? CommonValue.VAL_ANGLE_AUTO : this.Setting.AngleZoom[2] / 100.0;
       err = this.TrackingLib.SetAngleTypeZoomPos(face_zoom_ratio, upper_zoom_ratio, full_zoom_ratio);
       if (err != 0)
-        CommonValue.Logger.Error((object)("SetAngleTypeZoomPos is Failed:" + err.ToString()));
+        CommonValue.Logger.Error("SetAngleTypeZoomPos is Failed:" + err.ToString());
       sbyte mode1 = this.Setting.Detection == "auto" ? (sbyte)1 : (sbyte)0;
       err = this.TrackingLib.SetDetectMode(mode1);
       if (err != 0)
-        CommonValue.Logger.Error((object)("SetDetectMode is Failed:" + err.ToString()));
+        CommonValue.Logger.Error("SetDetectMode is Failed:" + err.ToString());
       sbyte mode2 = this.Setting.AutoStart ? (sbyte)1 : (sbyte)0;
       err = this.TrackingLib.SetAutoTrackingStartMode(mode2);
       if (err != 0)
-        CommonValue.Logger.Error((object)("SetAutoTrackingStartMode is Failed:" + err.ToString()));
+        CommonValue.Logger.Error("SetAutoTrackingStartMode is Failed:" + err.ToString());
       sbyte action = this.Setting.Lost == "home" ? (sbyte)1 : (sbyte)0;
       err = this.TrackingLib.SetTargetLostAction(action, this.Setting.LostActionWaitSec);
       if (err != 0)
-        CommonValue.Logger.Error((object)("SetTargetLostAction is Failed:" + err.ToString()));
+        CommonValue.Logger.Error("SetTargetLostAction is Failed:" + err.ToString());
       sbyte level = (sbyte)this.Setting.Sensitivity;
       err = this.TrackingLib.SetSensitivity(level);
       if (err != 0)
-        CommonValue.Logger.Error((object)("SetSensitivity is Failed:" + err.ToString()));
+        CommonValue.Logger.Error("SetSensitivity is Failed:" + err.ToString());
       if (templateMatchingLevelUpdate)
       {
         sbyte priority = (sbyte)this.Setting.TemplateMatchingLevel;
-        err = this.TrackingLib.SetTemplateMatchingPriority((int)priority);
+        err = this.TrackingLib.SetTemplateMatchingPriority(priority);
         if (err != 0)
-          CommonValue.Logger.Error((object)("SetTemplateMatchingPriority is Failed:" + err.ToString()));
+          CommonValue.Logger.Error("SetTemplateMatchingPriority is Failed:" + err.ToString());
       }
       int area_x1 = this.Setting.DisableArea.area_x;
       int area_y1 = this.Setting.DisableArea.area_y;
@@ -572,13 +556,13 @@ namespace TrackingControl
       int area_height1 = this.Setting.DisableArea.area_height;
       err = this.TrackingLib.SetTrackingMaskArea(area_x1, area_y1, area_width1, area_height1);
       if (err != 0)
-        CommonValue.Logger.Error((object)("SetTrackingMaskArea is Failed:" + err.ToString()));
+        CommonValue.Logger.Error("SetTrackingMaskArea is Failed:" + err.ToString());
       // Reads the mask back and stores what the library accepted, so Setting reflects any value
       // the library adjusted.
       err = this.TrackingLib.GetTrackingMaskArea(&area_x1, &area_y1, &area_width1, &area_height1);
       if (err != 0)
       {
-        CommonValue.Logger.Error((object)("GetTrackingMaskArea is Failed:" + err.ToString()));
+        CommonValue.Logger.Error("GetTrackingMaskArea is Failed:" + err.ToString());
       }
       else
       {
@@ -587,16 +571,12 @@ namespace TrackingControl
         this.Setting.DisableArea.area_width = area_width1;
         this.Setting.DisableArea.area_height = area_height1;
       }
-      int left_x = 0;
-      int right_x = 4096;
-      int ratio_x = (int) this.Setting.DetectArea[0];
-      int left_y = 0;
-      int right_y = (int) this.Setting.DetectArea[1];
-      int ratio_y = 4096;
-      int frame_ratio = 4096;
-      err = this.TrackingLib.SetAutoDetectMaskArea(left_x, left_y, right_x, ratio_x, left_y, right_y, ratio_y, frame_ratio);
+      // Masks the band above DetectArea[0] and the band from DetectArea[1] down, across the whole
+      // 4096-wide frame scale.
+      const int frame = CommonValue.CAMERA_SETTING_MAX_DETECT_AREA;
+      err = this.TrackingLib.SetAutoDetectMaskArea(0, 0, frame, this.Setting.DetectArea[0], 0, this.Setting.DetectArea[1], frame, frame);
       if (err != 0)
-        CommonValue.Logger.Error((object)("SetAutoDetectMaskArea is Failed:" + err.ToString()));
+        CommonValue.Logger.Error("SetAutoDetectMaskArea is Failed:" + err.ToString());
       if (this.Setting.SceneFileName != "")
       {
         string str = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Lorvolin\\TrackingControl\\sceneFiles\\";
@@ -607,7 +587,7 @@ namespace TrackingControl
         int index = 0;
         for (int index1 = 0; index1 < bytes.Length; ++index1)
         {
-          if (bytes[index1] != (byte)0)
+          if (bytes[index1] != 0)
           {
             fp[index] = (sbyte)bytes[index1];
             ++index;
@@ -620,7 +600,7 @@ namespace TrackingControl
         err = this.TrackingLib.SetSceneFile(null);
       if (err == 0)
         return;
-      CommonValue.Logger.Error((object)("SetSceneFile is Failed:" + err.ToString()));
+      CommonValue.Logger.Error("SetSceneFile is Failed:" + err.ToString());
     }
 
     private void finalizeTrackingLib()
@@ -629,25 +609,25 @@ namespace TrackingControl
       {
         if (this.TrackingLib != null)
         {
-          CommonValue.Logger.Info((object)("Camera ID:" + this.ID.ToString() + " Finalizing..."));
-          Fleck.FleckLog.Info("Camera ID:" + this.ID.ToString() + " Finalizing...", (Exception)null);
+          CommonValue.Logger.Info("Camera ID:" + this.ID.ToString() + " Finalizing...");
+          Fleck.FleckLog.Info("Camera ID:" + this.ID.ToString() + " Finalizing...");
           // IsInitialized becomes 2 during teardown so polling callers skip the camera; it returns
           // to 0 only if Clear and Dispose both succeed.
-          this.IsInitialized = 2;
+          this.IsInitialized = CommonValue.INITIALIZING;
           this.TrackingLib.Clear();
           this.TrackingLib.Dispose();
-          this.TrackingLib = (CAutoTrackingLib_Wrapper)null;
-          this.IsInitialized = 0;
-          CommonValue.Logger.Info((object)("Camera ID:" + this.ID.ToString() + " Finalized!"));
-          Fleck.FleckLog.Info("Camera ID:" + this.ID.ToString() + " Finalized!", (Exception)null);
+          this.TrackingLib = null;
+          this.IsInitialized = CommonValue.NOT_INITIALIZED;
+          CommonValue.Logger.Info("Camera ID:" + this.ID.ToString() + " Finalized!");
+          Fleck.FleckLog.Info("Camera ID:" + this.ID.ToString() + " Finalized!");
         }
       }
       catch (Exception ex)
       {
-        CommonValue.Logger.Info((object)("Camera ID:" + this.ID.ToString() + " Finalized Error"));
-        Fleck.FleckLog.Info("Camera ID:" + this.ID.ToString() + " Finalized Error", (Exception)null);
-        CommonValue.Logger.Error((object)"Clear of TrackingLib is Failed");
-        CommonValue.Logger.Error((object)ex.Message);
+        CommonValue.Logger.Info("Camera ID:" + this.ID.ToString() + " Finalized Error");
+        Fleck.FleckLog.Info("Camera ID:" + this.ID.ToString() + " Finalized Error");
+        CommonValue.Logger.Error("Clear of TrackingLib is Failed");
+        CommonValue.Logger.Error(ex.Message);
       }
     }
   }

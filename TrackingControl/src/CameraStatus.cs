@@ -1,8 +1,5 @@
 using System;
 using System.Linq;
-using System.Web.Script.Serialization;
-using System.Net.NetworkInformation;
-using Fleck;
 
 namespace TrackingControl
 {
@@ -28,10 +25,8 @@ namespace TrackingControl
       this.Tracking = false;
       this.Lost = false;
       this.Angle = false;
-      CameraStatus cameraStatus = this;
-      bool[] flagArray = new bool[3];
-      cameraStatus.Preset = flagArray;
-      this.AngleType = (ushort) 0;
+      this.Preset = new bool[3];
+      this.AngleType = 0;
       // MaxValue and -1 mark "no position reported yet" until the library supplies real values.
       this.TargetPosition = new ushort[2]
       {
@@ -48,14 +43,14 @@ namespace TrackingControl
     {
       NotifyCameraState notifyCameraState = (NotifyCameraState) this.constructData("CameraState");
       notifyCameraState.id = id;
-      return (CommandBase) notifyCameraState;
+      return notifyCameraState;
     }
 
     public CommandBase ResponseCommand(ushort id)
     {
       ResponseGetCameraState responseGetCameraState = (ResponseGetCameraState) this.constructData("GetCameraState");
       responseGetCameraState.id = id;
-      return (CommandBase) responseGetCameraState;
+      return responseGetCameraState;
     }
 
     /// <summary>
@@ -79,11 +74,11 @@ namespace TrackingControl
         if (this.Preset[index] != input.Preset[index])
           return false;
       }
-      if ((int) this.AngleType != (int) input.AngleType)
+      if (this.AngleType != input.AngleType)
         return false;
       for (int index = 0; index < this.TargetPosition.Length; ++index)
       {
-        if ((int) this.TargetPosition[index] != (int) input.TargetPosition[index])
+        if (this.TargetPosition[index] != input.TargetPosition[index])
           return false;
       }
       return true;
@@ -109,12 +104,12 @@ namespace TrackingControl
         notifyCameraState.target_position_area[1] = this.TargetPositionSetArea.area_y;
         notifyCameraState.target_position_area[2] = this.TargetPositionSetArea.area_width;
         notifyCameraState.target_position_area[3] = this.TargetPositionSetArea.area_height;
-        return (CommandBase) notifyCameraState;
+        return notifyCameraState;
       }
       // Any type other than the two known ones yields null, so callers that cast and dereference
       // the result must pass a known name.
-      if (!(type == "GetCameraState"))
-        return (CommandBase) null;
+      if (type != "GetCameraState")
+        return null;
       ResponseGetCameraState responseGetCameraState = new ResponseGetCameraState(true);
       responseGetCameraState.connection = this.Connection ? (ushort) 1 : (ushort) 0;
       responseGetCameraState.detection = this.Detection ? (ushort) 1 : (ushort) 0;
@@ -130,7 +125,7 @@ namespace TrackingControl
       responseGetCameraState.target_position_area[1] = this.TargetPositionSetArea.area_y;
       responseGetCameraState.target_position_area[2] = this.TargetPositionSetArea.area_width;
       responseGetCameraState.target_position_area[3] = this.TargetPositionSetArea.area_height;
-      return (CommandBase) responseGetCameraState;
+      return responseGetCameraState;
     }
   }
 }

@@ -63,11 +63,10 @@ namespace TrackingControl
                             RequestCameraControl camControl = (RequestCameraControl)jsonSerializer.Deserialize(message, typeof(RequestCameraControl));
                             return camControl;
                         case "CameraOperate":
-                            RequestCameraOperate camOpeate = (RequestCameraOperate)jsonSerializer.Deserialize(message, typeof(RequestCameraOperate));
-                            return camOpeate;
+                            RequestCameraOperate camOperate = (RequestCameraOperate)jsonSerializer.Deserialize(message, typeof(RequestCameraOperate));
+                            return camOperate;
                         case "CameraSetting":
-                            RequestCameraSetting camSetting = new RequestCameraSetting();
-                            camSetting = (RequestCameraSetting)jsonSerializer.Deserialize(message, typeof(RequestCameraSetting));
+                            RequestCameraSetting camSetting = (RequestCameraSetting)jsonSerializer.Deserialize(message, typeof(RequestCameraSetting));
                             return camSetting;
                         case "Detect":
                             RequestDetect camDetect = (RequestDetect)jsonSerializer.Deserialize(message, typeof(RequestDetect));

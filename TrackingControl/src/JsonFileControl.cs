@@ -13,7 +13,7 @@ namespace TrackingControl
         static public void UpdateCameraJson(){
             JavaScriptSerializer ser = new JavaScriptSerializer();
             // The false argument truncates any existing file, so slots not written below are lost.
-            StreamWriter sw = new StreamWriter(TrackingControl.CommonValue.CameraJsonFilePath, false, Encoding.UTF8);
+            StreamWriter sw = new StreamWriter(CommonValue.CameraJsonFilePath, false, Encoding.UTF8);
             try{
 	            int cnt = 0;
 	            foreach (var camera in CommonValue.CameraArray) {

@@ -17,7 +17,7 @@ namespace TrackingControl
 
         private ushort operateCameraID;
         private ushort settingChangedCameraID;
-        private bool settingCahngedCameraResetFlg;
+        private bool settingChangedCameraResetFlg;
 
         private System.Timers.Timer stateNotifyTimer;
         private bool isRunningStateNotifyTimer;
@@ -42,7 +42,7 @@ namespace TrackingControl
 
             this.operateCameraID = 0;
             this.settingChangedCameraID = 0;
-            this.settingCahngedCameraResetFlg = false;
+            this.settingChangedCameraResetFlg = false;
 
             this.stateNotifyTimer = null;
             this.isRunningStateNotifyTimer = false;
@@ -102,7 +102,7 @@ namespace TrackingControl
 
         public void DoProcess(string message)
         {
-            CommandBase cmd = (CommandBase)CommandControl.DeserializeCommand(message);
+            CommandBase cmd = CommandControl.DeserializeCommand(message);
 
             // check the json keys
             ResponseCommand respCmd;
@@ -361,14 +361,14 @@ namespace TrackingControl
                 }
 
                 // camera reset
-                if (this.settingCahngedCameraResetFlg == true)
+                if (this.settingChangedCameraResetFlg == true)
                 {
                     //camera stop
                     RequestCameraOperate cmpOpe = new RequestCameraOperate();
                     cmpOpe.id = this.settingChangedCameraID;
                     cmpOpe.operate = "stop";
                     doCameraOperate(cmpOpe);
-                    var cCheck = CommonValue.CameraArray[this.settingChangedCameraID - 1].GetConnected();
+                    var wasConnected = CommonValue.CameraArray[this.settingChangedCameraID - 1].GetConnected();
 
                     //camera state notify (before)
                     lock (CommonValue.CameraArray)
@@ -384,7 +384,7 @@ namespace TrackingControl
                         sendData(sockets, jsons, 5);
                     }
 
-                    if ((cCheck) && (CommonValue.CameraArray[this.settingChangedCameraID - 1].PingCheck()))
+                    if ((wasConnected) && (CommonValue.CameraArray[this.settingChangedCameraID - 1].PingCheck()))
                     {
                         //camera start
                         CommonValue.CameraArray[this.settingChangedCameraID - 1].InitCamera();
@@ -399,7 +399,7 @@ namespace TrackingControl
                 }
 
                 this.settingChangedCameraID = 0;
-                this.settingCahngedCameraResetFlg = false;
+                this.settingChangedCameraResetFlg = false;
             }
 
         }
@@ -445,7 +445,7 @@ namespace TrackingControl
                 }
 
                 // status check
-                if (CommonValue.CameraArray[iCtrl].IsInitialized == 1)
+                if (CommonValue.CameraArray[iCtrl].IsInitialized == CommonValue.INITIALIZED)
                 {
                     return new ResponseCameraControl(false, "Target is already connected.");
                 }
@@ -456,7 +456,7 @@ namespace TrackingControl
                     return new ResponseCameraControl(false, "Max camera connections is up to " + CommonValue.LicenseCountAvailable.ToString());
                 }
 
-                if (CommonValue.CameraArray[iCtrl].IsInitialized == 0)
+                if (CommonValue.CameraArray[iCtrl].IsInitialized == CommonValue.NOT_INITIALIZED)
                 {
                     // connectivity check
                     if (CommonValue.CameraArray[iCtrl].PingCheck())
@@ -478,7 +478,7 @@ namespace TrackingControl
             else if (cmd.control == "stop")
             {
                 // control Stop
-                if (CommonValue.CameraArray[iCtrl].IsInitialized == 1)
+                if (CommonValue.CameraArray[iCtrl].IsInitialized == CommonValue.INITIALIZED)
                 {
                     //camera stop
                     lock (CommonValue.CameraArray)
@@ -493,7 +493,7 @@ namespace TrackingControl
                     }
                     return new ResponseCameraControl(true, "ok");
                 }
-                else if (CommonValue.CameraArray[iCtrl].IsInitialized == 2)
+                else if (CommonValue.CameraArray[iCtrl].IsInitialized == CommonValue.INITIALIZING)
                 {
                     return new ResponseCameraControl(false, "Currently, it is not possible to disconnect to the target.");
                 }
@@ -578,7 +578,7 @@ namespace TrackingControl
             }
             if (cmd.zoom != 65535)
             {
-                if ((cmd.zoom >= 0) && (cmd.zoom <= 100))
+                if ((cmd.zoom >= CommonValue.CAMERA_SETTING_MIN_ZOOM) && (cmd.zoom <= CommonValue.CAMERA_SETTING_MAX_ZOOM))
                 {
                     setting.SetZoom(cmd.zoom);
                 }
@@ -597,7 +597,7 @@ namespace TrackingControl
             }
             if (cmd.angle != 0x7FFF)
             {
-                if ((cmd.angle >= -90) && (cmd.angle <= 90))
+                if ((cmd.angle >= CommonValue.CAMERA_SETTING_MIN_ANGLE) && (cmd.angle <= CommonValue.CAMERA_SETTING_MAX_ANGLE))
                 {
                     setting.SetAngle(cmd.angle);
                 }
@@ -630,7 +630,7 @@ namespace TrackingControl
                 }
                 for (int i = 0; i < cmd.angle_zoom.Count(); i++)
                 {
-                    if ((cmd.angle_zoom[i] < 0) || (cmd.angle_zoom[i] > 100))
+                    if ((cmd.angle_zoom[i] < CommonValue.CAMERA_SETTING_MIN_ZOOM) || (cmd.angle_zoom[i] > CommonValue.CAMERA_SETTING_MAX_ZOOM))
                     {
                         return new ResponseCommand(cmd.command, false);
                     }
@@ -661,7 +661,7 @@ namespace TrackingControl
             }
             if (cmd.lost_action_wait_sec != 65535)
             {
-                if ((cmd.lost_action_wait_sec >= 1) && (cmd.lost_action_wait_sec <= 30))
+                if ((cmd.lost_action_wait_sec >= CommonValue.CAMERA_SETTING_MIN_LOST_ACTION_WAIT_SEC) && (cmd.lost_action_wait_sec <= CommonValue.CAMERA_SETTING_MAX_LOST_ACTION_WAIT_SEC))
                 {
                     setting.SetLostActionWaitSec(cmd.lost_action_wait_sec);
                 }
@@ -683,7 +683,7 @@ namespace TrackingControl
             }
             if (cmd.sensitivity != 65535)
             {
-                if ((cmd.sensitivity >= 1) && (cmd.sensitivity <= 10))
+                if ((cmd.sensitivity >= CommonValue.CAMERA_SETTING_MIN_SENSITIVITY) && (cmd.sensitivity <= CommonValue.CAMERA_SETTING_MAX_SENSITIVITY))
                 {
                     setting.SetSensitivity(cmd.sensitivity);
                 }
@@ -694,7 +694,7 @@ namespace TrackingControl
             }
             if (cmd.template_matching_level != 65535)
             {
-                if ((cmd.template_matching_level >= 1) && (cmd.template_matching_level <= 10))
+                if ((cmd.template_matching_level >= CommonValue.CAMERA_SETTING_MIN_TEMPLATE_MATCHING_LEVEL) && (cmd.template_matching_level <= CommonValue.CAMERA_SETTING_MAX_TEMPLATE_MATCHING_LEVEL))
                 {
                     setting.SetTemplateMatchingLevel(cmd.template_matching_level);
                 }
@@ -711,7 +711,7 @@ namespace TrackingControl
                 }
                 for (int i = 0; i < cmd.disable_area.Count(); i++)
                 {
-                    if ((cmd.disable_area[i] < 0) || (cmd.disable_area[i] > 4096))
+                    if ((cmd.disable_area[i] < CommonValue.CAMERA_SETTING_MIN_DISABLE_AREA) || (cmd.disable_area[i] > CommonValue.CAMERA_SETTING_MAX_DISABLE_AREA))
                     {
                         return new ResponseCommand(cmd.command, false);
                     }
@@ -731,7 +731,7 @@ namespace TrackingControl
                 }
                 for (int i = 0; i < cmd.detect_area.Count(); i++)
                 {
-                    if ((cmd.detect_area[i] < 0) || (cmd.detect_area[i] > 4096))
+                    if ((cmd.detect_area[i] < CommonValue.CAMERA_SETTING_MIN_DETECT_AREA) || (cmd.detect_area[i] > CommonValue.CAMERA_SETTING_MAX_DETECT_AREA))
                     {
                         return new ResponseCommand(cmd.command, false);
                     }
@@ -756,14 +756,14 @@ namespace TrackingControl
             {
                 int result = CommonValue.CameraArray[cmd.id - 1].UpdateCameraSetting(setting);
 
-                if (result != 0)
+                if (result != CommonValue.NOT_UPDATED)
                 {
                     this.settingChangedCameraID = cmd.id;
 
                     // reset flg on
-                    if (result == 2)
+                    if (result == CommonValue.REQUIRE_RESTART)
                     {
-                        this.settingCahngedCameraResetFlg = true;
+                        this.settingChangedCameraResetFlg = true;
                     }
 
                     //update json file data
@@ -865,16 +865,16 @@ namespace TrackingControl
             switch (cmd.mode)
             {
                 case "breast":
-                    angleMode = 0;
+                    angleMode = CommonValue.VAL_ANGLE_BREAST;
                     break;
                 case "body":
-                    angleMode = 1;
+                    angleMode = CommonValue.VAL_ANGLE_BODY;
                     break;
                 case "full":
-                    angleMode = 2;
+                    angleMode = CommonValue.VAL_ANGLE_FULL;
                     break;
                 case "off":
-                    angleMode = 3;
+                    angleMode = CommonValue.VAL_ANGLE_OFF;
                     break;
                 default:
                     return new ResponseCommand(cmd.command, false);
@@ -895,8 +895,8 @@ namespace TrackingControl
         private ResponseCommand doPTS(RequestPTS cmd)
         {
             int result;
-            var pan = 0.5 + (((double)cmd.pan - 50.0) * 0.01);
-            var tilt = 0.5 + (((double)cmd.tilt - 50.0) * 0.01);
+            var pan = 0.5 + ((cmd.pan - 50.0) * CommonValue.PTZ_VAL_WEIGHT);
+            var tilt = 0.5 + ((cmd.tilt - 50.0) * CommonValue.PTZ_VAL_WEIGHT);
             DateTime T1 = DateTime.Now;
             result = CommonValue.CameraArray[cmd.id - 1].SetPanTiltSpeed(pan, tilt);
             DateTime T2 = DateTime.Now;
@@ -919,7 +919,7 @@ namespace TrackingControl
 
             if (cmd.zoom != 65535)
             {
-                zoom = (0.5 + (((double)cmd.zoom - 50.0) * 0.01));
+                zoom = (0.5 + ((cmd.zoom - 50.0) * CommonValue.PTZ_VAL_WEIGHT));
                 result = CommonValue.CameraArray[cmd.id - 1].SetZoomSpeed(zoom);
 
                 if (result == 0)
@@ -966,7 +966,7 @@ namespace TrackingControl
         {
             try
             {
-                return (ResponseGetCameraSetting)(object)CommonValue.CameraArray[cmd.id - 1].Setting.ResponseCommand(cmd.id);
+                return (ResponseGetCameraSetting)CommonValue.CameraArray[cmd.id - 1].Setting.ResponseCommand(cmd.id);
             }
             catch
             {
@@ -979,7 +979,7 @@ namespace TrackingControl
         {
             try
             {
-                return (ResponseGetCameraState)(object)CommonValue.CameraArray[cmd.id - 1].Status.ResponseCommand(cmd.id);
+                return (ResponseGetCameraState)CommonValue.CameraArray[cmd.id - 1].Status.ResponseCommand(cmd.id);
             }
             catch
             {
@@ -1079,11 +1079,11 @@ namespace TrackingControl
                 return null;
             }
 
-            byte[] newID = Encoding.ASCII.GetBytes(key).Concat(new byte[32 - key.Length]).ToArray();
+            byte[] header = Encoding.ASCII.GetBytes(key).Concat(new byte[32 - key.Length]).ToArray();
 
             if (!resp)
             {
-                return newID;
+                return header;
             }
 
             // create response-data
@@ -1093,13 +1093,13 @@ namespace TrackingControl
 
             if (zoom == null)
             {
-                return newID;
+                return header;
             }
 
             // update image data
             if (CommonValue.CameraArray[tmpId].UpdateCameraImageData() != 0)
             {
-                return newID;
+                return header;
             }
             imageProcTimeLog[2] = DateTime.Now;
             byte[] pattern = CommonValue.CameraArray[tmpId].GetPattern();
@@ -1112,11 +1112,11 @@ namespace TrackingControl
 
             if (cmdName == "ImageDebug")
             {
-                command = newID.Concat(cameraID).Concat(zoom).Concat(pattern).Concat(trackingArea).Concat(faceArea).Concat(upperBodyArea).ToArray();
+                command = header.Concat(cameraID).Concat(zoom).Concat(pattern).Concat(trackingArea).Concat(faceArea).Concat(upperBodyArea).ToArray();
             }
             else
             {
-                command = newID.Concat(cameraID).Concat(zoom).Concat(pattern).Concat(trackingArea).ToArray();
+                command = header.Concat(cameraID).Concat(zoom).Concat(pattern).Concat(trackingArea).ToArray();
             }
 
 
@@ -1214,7 +1214,7 @@ namespace TrackingControl
                 {
                     for (var i = 0; i < CommonValue.CameraArray.Count(); i++)
                     {
-                        if (CommonValue.CameraArray[i].IsInitialized == 1)
+                        if (CommonValue.CameraArray[i].IsInitialized == CommonValue.INITIALIZED)
                         {
                             // detect error
                             if (!CommonValue.CameraArray[i].GetConnected())
@@ -1233,9 +1233,9 @@ namespace TrackingControl
 
                     int flagChanged = CommonValue.CameraArray[i].UpdateCameraStatus();
                     int flagSaveSettingFile;
-                    if (flagChanged >= 10)
+                    if (flagChanged >= CommonValue.REQUIRE_SETTING_UPDATE)
                     {
-                        flagChanged -= 10;
+                        flagChanged -= CommonValue.REQUIRE_SETTING_UPDATE;
                         flagSaveSettingFile = 0x01;
                     }
                     else
@@ -1246,7 +1246,7 @@ namespace TrackingControl
                     string json = CommandControl.NotifyCameraState(id, CommonValue.CameraArray[i].Status);
 
                     // It is updated or it changed from the previous
-                    if ((flagChanged == 1) || (this.lastUpdatedStateJson[i] != json))
+                    if ((flagChanged == CommonValue.UPDATED) || (this.lastUpdatedStateJson[i] != json))
                     {
                         foreach (var sockets in CommonValue.SocketList.ToList())
                         {
@@ -1279,7 +1279,7 @@ namespace TrackingControl
 
         private void initCamera(object param)
         {
-            if (CommonValue.CameraArray[(int)param].IsInitialized == 0)
+            if (CommonValue.CameraArray[(int)param].IsInitialized == CommonValue.NOT_INITIALIZED)
             {
                 CommonValue.CameraArray[(int)param].InitCamera();
             }
@@ -1441,7 +1441,7 @@ namespace TrackingControl
                 return false;
             }
 
-            if (CommonValue.CameraArray[cmd.id - 1].IsInitialized == 2)
+            if (CommonValue.CameraArray[cmd.id - 1].IsInitialized == CommonValue.INITIALIZING)
             {
                 return false;
             }
@@ -1506,7 +1506,7 @@ namespace TrackingControl
                 return false;
             }
 
-            if ((cmd.load < 0) || (cmd.load > 2))
+            if ((cmd.load < CommonValue.MIN_PRESET_VAL) || (cmd.load > CommonValue.MAX_PRESET_VAL))
             {
                 return false;
             }
@@ -1566,12 +1566,12 @@ namespace TrackingControl
                 return false;
             }
 
-            if ((cmd.pan < 1) || (cmd.pan > 99))
+            if ((cmd.pan < CommonValue.MIN_PTZ_VAL) || (cmd.pan > CommonValue.MAX_PTZ_VAL))
             {
                 return false;
             }
 
-            if ((cmd.tilt < 1) || (cmd.tilt > 99))
+            if ((cmd.tilt < CommonValue.MIN_PTZ_VAL) || (cmd.tilt > CommonValue.MAX_PTZ_VAL))
             {
                 return false;
             }
@@ -1586,7 +1586,7 @@ namespace TrackingControl
                 return false;
             }
 
-            if ((cmd.preset < 0) || (cmd.preset > 2))
+            if ((cmd.preset < CommonValue.MIN_PRESET_VAL) || (cmd.preset > CommonValue.MAX_PRESET_VAL))
             {
                 return false;
             }
@@ -1601,9 +1601,9 @@ namespace TrackingControl
                 return false;
             }
 
-            if ((cmd.zoom < 1) || (cmd.zoom > 99))
+            if ((cmd.zoom < CommonValue.MIN_PTZ_VAL) || (cmd.zoom > CommonValue.MAX_PTZ_VAL))
             {
-                if ((cmd.position < 0) || (cmd.position > 100))
+                if ((cmd.position < CommonValue.MIN_ZOOM_POS) || (cmd.position > CommonValue.MAX_ZOOM_POS))
                 {
                     return false;
                 }

@@ -74,7 +74,7 @@ namespace TrackingControl
             {
                 UInt16 id = (ushort)(i + 1);
                 string json = CommandControl.NotifyCameraState(id, CommonValue.CameraArray[i].Status);
-                sendData(socket, json, 5);
+                sendData(socket, json, CommonValue.LOG_LEVEL_DEBUG);
                 this.lastUpdatedStateJson[i] = json;
             }
 
@@ -322,33 +322,33 @@ namespace TrackingControl
             {
                 IWebSocketConnection socket = CommonValue.SocketList.Find(s => s.ConnectionInfo.Id == this.socketID);
                 string resp = CommandControl.CreateResponse(respCmd);
-                sendData(socket, resp, 1);
+                sendData(socket, resp, CommonValue.LOG_LEVEL_INFO);
             }
 
             if (respGetCameraSetting != null)
             {
                 IWebSocketConnection socket = CommonValue.SocketList.Find(s => s.ConnectionInfo.Id == this.socketID);
                 string resp = CommandControl.CreateResponse(respGetCameraSetting);
-                sendData(socket, resp, 1);
+                sendData(socket, resp, CommonValue.LOG_LEVEL_INFO);
             }
 
             if (respGetCameraState != null)
             {
                 IWebSocketConnection socket = CommonValue.SocketList.Find(s => s.ConnectionInfo.Id == this.socketID);
                 string resp = CommandControl.CreateResponse(respGetCameraState);
-                sendData(socket, resp, 1);
+                sendData(socket, resp, CommonValue.LOG_LEVEL_INFO);
             }
 
             if (respThumbnail != null)
             {
                 IWebSocketConnection socket = CommonValue.SocketList.Find(s => s.ConnectionInfo.Id == this.socketID);
-                sendData(socket, "response", respThumbnail, 1);
+                sendData(socket, "response", respThumbnail, CommonValue.LOG_LEVEL_INFO);
             }
 
             if (respImage != null)
             {
                 IWebSocketConnection socket = CommonValue.SocketList.Find(s => s.ConnectionInfo.Id == this.socketID);
-                sendData(socket, "response", respImage, 1);
+                sendData(socket, "response", respImage, CommonValue.LOG_LEVEL_INFO);
             }
 
             // setting notify
@@ -381,7 +381,7 @@ namespace TrackingControl
                     {
                         string jsons = CommandControl.NotifyCameraState(this.settingChangedCameraID,
                                                                  CommonValue.CameraArray[this.settingChangedCameraID - 1].Status);
-                        sendData(sockets, jsons, 5);
+                        sendData(sockets, jsons, CommonValue.LOG_LEVEL_DEBUG);
                     }
 
                     if ((wasConnected) && (CommonValue.CameraArray[this.settingChangedCameraID - 1].PingCheck()))
@@ -394,7 +394,7 @@ namespace TrackingControl
                     {
                         string jsons = CommandControl.NotifyCameraState(this.settingChangedCameraID,
                                                                  CommonValue.CameraArray[this.settingChangedCameraID - 1].Status);
-                        sendData(sockets, jsons, 5);
+                        sendData(sockets, jsons, CommonValue.LOG_LEVEL_DEBUG);
                     }
                 }
 
@@ -489,7 +489,7 @@ namespace TrackingControl
                     foreach (var socket in CommonValue.SocketList.ToList())
                     {
                         string json = CommandControl.NotifyCameraState(cmd.id, CommonValue.CameraArray[iCtrl].Status);
-                        sendData(socket, json, 5);
+                        sendData(socket, json, CommonValue.LOG_LEVEL_DEBUG);
                     }
                     return new ResponseCameraControl(true, "ok");
                 }
@@ -1136,7 +1136,7 @@ namespace TrackingControl
         private void sendNotifyCameraSetting(UInt16 id, IWebSocketConnection socket)
         {
             string json = CommandControl.NotifyCameraSetting(id, CommonValue.CameraArray[id - 1].Setting);
-            sendData(socket, json, 1);
+            sendData(socket, json, CommonValue.LOG_LEVEL_INFO);
         }
 
         private void sendNotifyApplicationState(IWebSocketConnection socket, bool initFlag)
@@ -1145,14 +1145,14 @@ namespace TrackingControl
 
             if (initFlag == true)
             {
-                sendData(socket, json, 1);
+                sendData(socket, json, CommonValue.LOG_LEVEL_INFO);
                 this.lastAppStateJson = json;
             }
             else
             {
                 if (this.lastAppStateJson != json)
                 {
-                    sendData(socket, json, 1);
+                    sendData(socket, json, CommonValue.LOG_LEVEL_INFO);
                     this.lastAppStateJson = json;
                 }
             }
@@ -1175,11 +1175,11 @@ namespace TrackingControl
 
                 if (CommonValue.CameraArray[operateCameraID - 1].CheckDebugName() == false)
                 {
-                    sendData(socket, "notify", createImageCommandData("Image", this.operateCameraID, true), 5);
+                    sendData(socket, "notify", createImageCommandData("Image", this.operateCameraID, true), CommonValue.LOG_LEVEL_DEBUG);
                 }
                 else
                 {
-                    sendData(socket, "notify", createImageCommandData("ImageDebug", this.operateCameraID, true), 5);
+                    sendData(socket, "notify", createImageCommandData("ImageDebug", this.operateCameraID, true), CommonValue.LOG_LEVEL_DEBUG);
                 }
             }
             catch
@@ -1250,7 +1250,7 @@ namespace TrackingControl
                     {
                         foreach (var sockets in CommonValue.SocketList.ToList())
                         {
-                            sendData(sockets, json, 5);
+                            sendData(sockets, json, CommonValue.LOG_LEVEL_DEBUG);
                         }
                         this.lastUpdatedStateJson[i] = json;
                     }
@@ -1318,19 +1318,19 @@ namespace TrackingControl
 
                 switch (logLevel)
                 {
-                    case 1:
+                    case CommonValue.LOG_LEVEL_INFO:
                         CommonValue.Logger.Info("Data Send : " + json);
                         break;
-                    case 2:
+                    case CommonValue.LOG_LEVEL_WARN:
                         CommonValue.Logger.Warn("Data Send : " + json);
                         break;
-                    case 3:
+                    case CommonValue.LOG_LEVEL_ERROR:
                         CommonValue.Logger.Error("Data Send : " + json);
                         break;
-                    case 4:
+                    case CommonValue.LOG_LEVEL_FATAL:
                         CommonValue.Logger.Fatal("Data Send : " + json);
                         break;
-                    case 5:
+                    case CommonValue.LOG_LEVEL_DEBUG:
                         CommonValue.Logger.Debug("Data Send : " + json);
                         break;
                 }
@@ -1381,19 +1381,19 @@ namespace TrackingControl
 
                 switch (logLevel)
                 {
-                    case 1:
+                    case CommonValue.LOG_LEVEL_INFO:
                         CommonValue.Logger.Info(strLog);
                         break;
-                    case 2:
+                    case CommonValue.LOG_LEVEL_WARN:
                         CommonValue.Logger.Warn(strLog);
                         break;
-                    case 3:
+                    case CommonValue.LOG_LEVEL_ERROR:
                         CommonValue.Logger.Error(strLog);
                         break;
-                    case 4:
+                    case CommonValue.LOG_LEVEL_FATAL:
                         CommonValue.Logger.Fatal(strLog);
                         break;
-                    case 5:
+                    case CommonValue.LOG_LEVEL_DEBUG:
                         CommonValue.Logger.Debug(strLog);
                         break;
                 }
